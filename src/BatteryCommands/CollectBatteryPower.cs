@@ -1,0 +1,97 @@
+using System;
+using System.Diagnostics;
+using BatteryPowerProtocols;
+using Commands;
+using Execution;
+using Ptl.Device;
+using Ptl.Device.Communication;
+using Ptl.Device.Properties;
+
+namespace BatteryCommands
+{
+    /// <summary>
+    /// Model PTL denetleyicisi ile batarya güç bilgisinin toplanması.
+    /// </summary>
+    class CollectBatteryPower : PtlCommand
+    {
+        #region internal methods
+
+        /// <summary>
+        /// Protokolü yürütür.
+        /// </summary>
+        /// <param name="ptlDevice">Protokol çift tarafından yürütülecek aygıt.</param>
+        /// <param name="client">Protokolü işlemek için haberleşme arayüzü.</param>
+        /// <returns>Aygıt ile haberleşme sonucu.</returns>
+        internal override ExecutionResult Execute(PtlDevice ptlDevice, ICommunicationClient client)
+        {
+            if (ptlDevice == null)
+            {
+                throw new ArgumentNullException(Resources.PtlDeviceNull);
+            }
+
+            if (client == null)
+            {
+                throw new ArgumentNullException(Global.CommunicationClientNull);
+            }
+
+            ExecutionResult result = new ExecutionResult();
+
+            // The cast runs outside the try block, so a device of the wrong type throws instead of
+            // returning a failed result.
+            PtlBattery giveOutPowerBattery = (PtlBattery)ptlDevice;
+            string logFormatString = client.Name + Global.LogInterface + ptlDevice.Address.ToString();
+
+            CommunicationStatistics communicationStatistics = new CommunicationStatistics();
+
+            DateTime executeStartTime = DateTime.Now;
+            DateTime protocolExecuteEndTime = DateTime.Now;
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            try
+            {
+                executeStartTime = DateTime.Now;
+                stopwatch.Reset();
+                stopwatch.Start();
+                BatteryPowerProtocol collectPowerStatusProtocol = new BatteryPowerProtocol();
+                BatteryPowerResult batteryPowerResult = client.Execute<BatteryPowerResult>(giveOutPowerBattery.Address, collectPowerStatusProtocol);
+                protocolExecuteEndTime = DateTime.Now;
+                stopwatch.Stop();
+                TimeSpan protocolExecuteElapsedTime = stopwatch.Elapsed;
+                communicationStatistics.Add(true, protocolExecuteElapsedTime);
+                giveOutPowerBattery.CommunicationStatistics.Add(true, protocolExecuteElapsedTime);
+
+                // The protocol event is raised before the battery search event, so listeners see
+                // the exchange before the power result is handed on.
+                giveOutPowerBattery.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, collectPowerStatusProtocol, executeStartTime, protocolExecuteEndTime));
+                BatterySearchPowerArgs arguments = new BatterySearchPowerArgs(batteryPowerResult);
+                // This runs inside the try block, so an exception thrown by a search handler is
+                // caught, counted as a failed exchange and raises an error event, even though a
+                // successful exchange was already recorded.
+                giveOutPowerBattery.OnBatterySearch(arguments);
+                result.SetSuccess(true);
+                ptlDevice.InError = false;
+            }
+            catch (Exception exc)
+            {
+                protocolExecuteEndTime = DateTime.Now;
+                stopwatch.Stop();
+
+                // Connect exceptions are only stored in the result, with no statistics entry and
+                // no error event.
+                if (!(exc is CommunicationClientConnectException))
+                {
+                    TimeSpan protocolExecuteElapsedTime = stopwatch.Elapsed;
+                    communicationStatistics.Add(false, protocolExecuteElapsedTime);
+                    giveOutPowerBattery.CommunicationStatistics.Add(false, protocolExecuteElapsedTime);
+                    giveOutPowerBattery.RaiseError(new PtlDeviceErrorEventArgs(client, exc));
+                }
+                result.Error = exc;
+            }
+
+            result.SetStatistics(communicationStatistics);
+
+            return result;
+        }
+
+        #endregion internal methods
+    }
+}

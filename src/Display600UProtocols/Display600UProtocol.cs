@@ -1,0 +1,143 @@
+namespace Display600UProtocols
+{
+    using System;
+    using Ptl.Device;
+    using Ptl.Device.Communication.Command;
+    using Ptl.Device.Communication.Protocol;
+    using Ptl.Device.Communication.Protocol.Unicast;
+
+    /// <summary>
+    /// Builds the display frame for the 600U family. Surface devices get a variable-length text
+    /// layout and all other devices get a single row of text.
+    /// </summary>
+    [Serializable]
+    internal class Display600UProtocol : IUnicastProtocol, IProtocol
+    {
+        private Ptl600UType deviceType;
+        private Display600UContent content = new Display600UContent();
+        private LightMode lightMode = LightMode.Default;
+        private SoundMode soundMode;
+
+        public Ptl600UType DeviceType
+        {
+            get
+            {
+                return this.deviceType;
+            }
+            set
+            {
+                this.deviceType = value;
+            }
+        }
+
+        public Display600UContent Content
+        {
+            get
+            {
+                return this.content;
+            }
+            set
+            {
+                // Setting null is replaced by empty content, so ToSendData never sees a null
+                // Content.
+                Display600UContent e = value ?? new Display600UContent();
+                this.content = e;
+            }
+        }
+
+        public LightMode LightMode
+        {
+            get
+            {
+                return this.lightMode;
+            }
+            set
+            {
+                // Setting null falls back to LightMode.Default.
+                LightMode e = value ?? LightMode.Default;
+                this.lightMode = e;
+            }
+        }
+
+        public SoundMode SoundMode
+        {
+            get
+            {
+                return this.soundMode;
+            }
+            set
+            {
+                this.soundMode = value;
+            }
+        }
+
+        public byte[] ToSendData()
+        {
+            byte[] buffer;
+            if (this.DeviceType == Ptl600UType.Surface)
+            {
+                int num = 0;
+                // Each of the three strings is counted with its zero terminator. The extra 1 after
+                // them is the picture byte. Example: titles of 3, 0 and 5 bytes give num = 4 + 1 +
+                // 6 + 1 = 12.
+                num += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.Title) + 1;
+                num += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.SubTitle) + 1;
+                num += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.Description) + 1;
+                num++;
+                buffer = new byte[9 + num];
+                buffer[0] = 0x10;
+                buffer[1] = 0;
+                buffer[2] = (byte) this.Content.Background;
+                buffer[3] = 0;
+                buffer[4] = 0x10;
+                // This byte is the length of everything after the six-byte header. It wraps in a
+                // byte if the texts together go past 255.
+                buffer[5] = (byte) (buffer.Length - 6);
+                buffer[6] = 0x10;
+                buffer[7] = this.LightMode.ToByte();
+                buffer[8] = (byte) this.SoundMode;
+                int num2 = 9;
+                byte[] bytes = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.Title);
+                byte[] buffer3 = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.SubTitle);
+                byte[] buffer4 = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.Description);
+                byte num3 = (byte) this.Content.Picture;
+                foreach (byte num4 in bytes)
+                {
+                    buffer[num2++] = num4;
+                }
+                buffer[num2++] = 0;
+                foreach (byte num5 in buffer3)
+                {
+                    buffer[num2++] = num5;
+                }
+                buffer[num2++] = 0;
+                foreach (byte num6 in buffer4)
+                {
+                    buffer[num2++] = num6;
+                }
+                buffer[num2++] = 0;
+                buffer[num2++] = num3;
+            }
+            else
+            {
+                // Each character is cast to one byte, so only characters below 256 survive. Text
+                // longer than 255 also wraps the length byte at index 7.
+                buffer = new byte[8 + this.Content.Text.Length];
+                buffer[0] = 0x10;
+                buffer[1] = 0;
+                // RowIndex is written one-based.
+                buffer[2] = (byte) (this.Content.RowIndex + 1);
+                buffer[3] = 0;
+                buffer[4] = 0;
+                buffer[5] = this.LightMode.ToByte();
+                buffer[6] = (byte) this.SoundMode;
+                buffer[7] = (byte) this.Content.Text.Length;
+                for (int i = 0; i < this.Content.Text.Length; i++)
+                {
+                    buffer[8 + i] = (byte) this.Content.Text[i];
+                }
+            }
+            return buffer;
+        }
+    }
+}

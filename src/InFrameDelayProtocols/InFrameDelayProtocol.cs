@@ -1,0 +1,40 @@
+using System;
+using Ptl.Device.Communication.XGateSettings;
+
+namespace InFrameDelayProtocols
+{
+    /// <summary>
+    /// Seven-byte frame: a fixed header followed by the delay after receiving and the delay after
+    /// sending, in that order.
+    /// </summary>
+    [Serializable]
+    internal class InFrameDelayProtocol : Ptl.Device.Communication.Protocol.XGateProtocols.IXGateProtocol
+    {
+        #region Ptl.Device.Communication.Protocol.XGateProtocols.IXGateProtocol 成员
+
+        private InFrameDelay m_Param;
+
+        public InFrameDelay Delay
+        {
+            set
+            {
+                if (value == null)
+                {
+                    throw new ArgumentNullException("value不能为null。");
+                }
+                m_Param = value;
+            }
+            get
+            {
+                return m_Param;
+            }
+        }
+
+        public byte[] ToSendData()
+        {
+            return new byte[] { 0x10, 0x00, 0x02, 0x00, 0x00, Delay.AfterReceived, Delay.AfterSent };
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ptl.Device
+{
+    /// <summary>
+    /// Only Default (0) is defined.
+    /// </summary>
+    public enum PtlXDO10RFIDType
+    {
+        Default = 0
+    }
+}
