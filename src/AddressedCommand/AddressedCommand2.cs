@@ -1,5 +1,4 @@
 using System;
-using Addressing;
 using Commands;
 using Execution;
 using Ptl.Device;

@@ -55,7 +55,7 @@ namespace AndonKitCommands
                 // The status reply is wrapped and applied to the kit's call button properties
                 // before timing stops, so the recorded elapsed time includes applying the status.
                 AndonKitCollectInputArgs arguments = new AndonKitCollectInputArgs(client.Execute<InputPortStatus>(andonKit.Address, protocol));
-                andonKit.SetCallButtonStatusProperties(arguments);
+                andonKit.OnInputCollect(arguments);
                 protocolExecuteEndTime = DateTime.Now;
                 stopwatch.Stop();
                 TimeSpan protocolExecuteElapsedTime = stopwatch.Elapsed;

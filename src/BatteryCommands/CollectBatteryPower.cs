@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using BatteryPowerProtocols;
 using Commands;
 using Execution;
 using Ptl.Device;

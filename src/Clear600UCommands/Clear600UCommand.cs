@@ -34,7 +34,7 @@ namespace Clear600UCommands
 			if (result.GetSuccess())
 			{
 				string logSource = client.Name + "; " + device.Address.ToString();
-				ClearModeProtocol clearModeProtocol = (ClearModeProtocol)Protocol();
+				ClearModeProtocol clearModeProtocol = (ClearModeProtocol)Protocol;
 				string message = string.Format(CultureInfo.CurrentCulture, Resources.Clear600USuccessfulResultFormat, new object[]
 				{
 					clearModeProtocol.Mode

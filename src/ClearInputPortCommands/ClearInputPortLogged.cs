@@ -55,7 +55,7 @@ namespace ClearInputPortCommands
                 string logFormatString = client.Name + Global.LogInterface + ptlDevice.Address.ToString();
                 // The byte value set on the command is read back as a port name, so the log names
                 // the port that was cleared.
-                InputPortName inputPortName = (InputPortName)((ByteSettingCommand)Protocol()).Value;
+                InputPortName inputPortName = (InputPortName)((ByteSettingCommand)Protocol).Value;
                 string resultFormatChar = Resources.ClearInputPortSuccessfulResultFormat;
                 string message = string.Format(CultureInfo.CurrentCulture, resultFormatChar, inputPortName);
 

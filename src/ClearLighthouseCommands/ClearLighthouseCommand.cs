@@ -33,7 +33,7 @@ namespace ClearLighthouseCommands
 			{
 				string logSource = client.Name + "; " + device.Address.ToString();
 				// The cast holds because the only public constructor takes a PortAddressCommand.
-				PortAddressCommand portAddressCommand = (PortAddressCommand)Protocol();
+				PortAddressCommand portAddressCommand = (PortAddressCommand)Protocol;
 				string message = string.Format(CultureInfo.CurrentCulture, Resources.ClearLighthouseSuccessfulResultFormat, new object[]
 				{
 					portAddressCommand.Offset

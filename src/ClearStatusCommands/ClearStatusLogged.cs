@@ -1,5 +1,4 @@
 using System;
-using ClearLightsProtocols;
 using Execution;
 using Ptl.Device;
 using Ptl.Device.Communication;

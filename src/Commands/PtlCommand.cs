@@ -17,7 +17,14 @@ namespace Commands
 		/// <param name="device"></param>
 		/// <param name="client"></param>
 		/// <returns></returns>
-		internal abstract ExecutionResult Execute(Ptl.Device.PtlDevice device, Ptl.Device.Communication.ICommunicationClient client);
+		internal virtual ExecutionResult Execute(Ptl.Device.PtlDevice device, Ptl.Device.Communication.ICommunicationClient client)
+		{
+			// A command that only works on ports, or has no protocol at all, does nothing here.
+			ExecutionResult result = new ExecutionResult();
+			result.SetStatistics(new Ptl.Device.CommunicationStatistics());
+			result.SetSuccess(true);
+			return result;
+		}
 
 		/// <summary>
 		/// 在端口所属设备上执行

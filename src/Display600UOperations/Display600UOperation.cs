@@ -150,7 +150,7 @@ namespace Display600UOperations
 						// The clear runs in this same call; if it fails, clearPending stays true
 						// and only the clear is retried later.
 						clearPending = true;
-						ptl600U.RaiseCollected();
+						ptl600U.RaisePressedEvent();
 
 						string message2 = Resources.Collect600USuccessfulResult;
 						Logger.Instance.Write(logSource, message2, LogLevel.Information);

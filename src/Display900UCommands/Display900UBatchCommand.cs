@@ -196,7 +196,7 @@ namespace Display900UCommands
                     sw.Reset();
                     sw.Start();
 
-                    Display900UProtocol displayProtocol = new Display900UProtocol();
+                    Display900UProtocols.Display900UProtocol displayProtocol = new Display900UProtocols.Display900UProtocol();
                     displayProtocol.DeviceType = p9d.MinorType;
                     // Page is the number of items confirmed by the most recent key poll, since
                     // collectedItems is cleared and refilled on each poll that returns counts.
@@ -306,22 +306,22 @@ namespace Display900UCommands
                     p9d.CommunicationStatistics.Add(true, elapsed);
                     p9d.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, keyStatusProtocol, preTime, postTime));
 
-                    if (keyStatus != null && keyStatus.Counts.Count > 0)
+                    if (keyStatus != null && keyStatus.ScanValues.Count > 0)
                     {
-                        if (this.storedItems.Count < keyStatus.Counts.Count)
+                        if (this.storedItems.Count < keyStatus.ScanValues.Count)
                         {
                             Log.Logger.Instance.Write(
                                 at,
                                 String.Format(CultureInfo.CurrentCulture,
                                 Properties.Resources.DeviceStoredCountLitterThanCollectedCount,
                                 this.storedItems.Count,
-                                keyStatus.Counts.Count),
+                                keyStatus.ScanValues.Count),
                                 Log.LogLevel.Warning);
                         }
                         // When the device confirms more counts than items are stored, a warning is
                         // logged and only as many as are stored are matched. Stored items are
                         // matched in order to counts from the front.
-                        Int32 min = Math.Min(this.storedItems.Count, keyStatus.Counts.Count);
+                        Int32 min = Math.Min(this.storedItems.Count, keyStatus.ScanValues.Count);
                         this.collectedItems.Clear();
                         for (Int32 j = 0; j < min; j++)
                         {
@@ -355,7 +355,7 @@ namespace Display900UCommands
                         {
                             this.brightnessScheduled = true;
                             this.brightnessPending = true;
-                            this.brightness = (Byte)keyStatus.Counts.Count;
+                            this.brightness = (Byte)keyStatus.ScanValues.Count;
                         }
 
                         // The display is cleared only when nothing is left and no after-press
@@ -373,7 +373,7 @@ namespace Display900UCommands
                             for (Int32 k = 0; k < min; k++)
                             {
                                 Communication.Command.Display900UItem disp = this.collectedItems[k];
-                                Int32 num = keyStatus.Counts[k];
+                                Int32 num = keyStatus.ScanValues[k];
                                 e1.ResultByItem.Add(disp, num);
                             }
                             e1.FnLongPressed = keyStatus.FnLongPressed;

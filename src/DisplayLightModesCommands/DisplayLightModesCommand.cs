@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Execution;
-using LightCommandProtocols;
 using Ptl.Device;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Command;
@@ -34,7 +33,7 @@ namespace DisplayLightModesCommands
 			if (result.GetSuccess())
 			{
 				string logSource = client.Name + "; " + device.Address.ToString();
-				LightCommandProtocol lightCommandProtocol = (LightCommandProtocol)Protocol();
+				LightCommandProtocol lightCommandProtocol = (LightCommandProtocol)Protocol;
 				int count = 0;
 				string text = string.Empty;
 				// Durations are indexed in step with light modes, so both lists must be the same

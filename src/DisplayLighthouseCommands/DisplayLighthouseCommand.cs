@@ -34,7 +34,7 @@ namespace DisplayLighthouseCommands
 			{
 				string logSource = client.Name + "; " + device.Address.ToString();
 				// The cast holds because the only public constructor takes a LightOnOffProtocol.
-				LightOnOffProtocol lightOnOffProtocol = (LightOnOffProtocol)Protocol();
+				LightOnOffProtocol lightOnOffProtocol = (LightOnOffProtocol)Protocol;
 				string message = string.Format(CultureInfo.CurrentCulture, Resources.DisplayLighthouseSuccessfulResultFormat, new object[]
 				{
 					lightOnOffProtocol.Channel,

@@ -74,7 +74,7 @@ namespace LightProtocols
             
             // The light is turned on only as red; any other colour in the lighting mode is not
             // used here.
-            lightMode.Color = (this.m_State) ? Ptl.Device.Communication.Command.LightColor.Red : Ptl.Device.Communication.Command.LightColor.None;
+            lightMode.Color = (this.m_State) ? Ptl.Device.Communication.Command.LightColor.Red : Ptl.Device.Communication.Command.LightColor.Off;
 
             lightMode.Period = this.Period;
             lightMode.Ratio = this.Ratio;

@@ -49,7 +49,7 @@ namespace LogLightModes
                     }
                     // Index i is the slot position, so logged indices can have gaps, e.g. slots 0
                     // and 2 set gives count 2 with items 0 and 2.
-                    if (light.Color != Colors.Unknown)
+                    if (light.Color != LightColor.Off)
                     {
                         count++;
                         details += String.Format(CultureInfo.CurrentCulture,

@@ -48,7 +48,7 @@ namespace LogLightModesAlt
                     }
                     // Only entries with a known colour are counted and logged, with their slot
                     // index.
-                    if (light.Color != Colors.Unknown)
+                    if (light.Color != LightColor.Off)
                     {
                         count++;
                         details += String.Format(CultureInfo.CurrentCulture,

@@ -4,7 +4,6 @@ using Execution;
 using Ptl.Device;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Protocol.Unicast;
-using SurfaceText;
 
 namespace SendText
 {

@@ -1,7 +1,6 @@
 using System;
 using Commands;
 using Execution;
-using LightModeSetting;
 using Ptl.Device;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Protocol.Unicast;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Commands;
 using Execution;
-using LightModeList;
 using Ptl.Device;
 using Ptl.Device.Communication.Command;
 using Ptl.Device.Communication.Protocol.Unicast;

@@ -51,13 +51,13 @@ namespace Execution.ButtonRead
 				andonKit.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, beginTime, endTime));
 				// Any position reading 1 queues a heartbeat with the flags before individual
 				// button events are raised.
-				if (bitmap.Positions().Contains((byte)1)) {
-					andonKit.QueueHeartbeat(bitmap.Flags());
+				if (bitmap.Positions.Contains((byte)1)) {
+					andonKit.QueueHeartbeat(bitmap.Flags);
 				}
 				// Positions 1 to 5 map to button numbers 1 to 5; the bitmap must hold at least
 				// five positions, or the index throws and the whole read is reported as failed.
 				for (int i = 1; i <= 5; i++) {
-					if (bitmap.Positions()[i - 1] == 1) {
+					if (bitmap.Positions[i - 1] == 1) {
 						var buttonEventArgs = new ButtonPressedEventArgs((byte)i);
 						// Button events fire after statistics and the protocol event, so a handler
 						// exception turns an already counted success into a failed result as well.

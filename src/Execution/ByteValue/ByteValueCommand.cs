@@ -60,7 +60,7 @@ namespace Execution.ByteValue
 				stopwatch.Reset();
 				stopwatch.Start();
 				// The stored value is the only payload sent.
-				var protocol = new nHUASN6erCZZMp28yf(GetValue());
+				var protocol = new ByteOutputProtocol(GetValue());
 				client.Execute<byte[]>(andonKit.Address, protocol);
 				endTime = DateTime.Now;
 				stopwatch.Stop();

@@ -92,8 +92,8 @@ namespace Execution.SetButton
 				stopwatch.Start();
 				var protocol = new AndonKitProtocol();
 				// Button and mode are both set on the protocol before it is sent.
-				protocol.ButtonNumber(this.GetButton());
-				protocol.LightMode(this.GetLightMode());
+				protocol.ButtonNumber = this.GetButton();
+				protocol.LightMode = this.GetLightMode();
 				client.Execute<byte[]>(andonKit.Address, protocol);
 				endTime = DateTime.Now;
 				stopwatch.Stop();

@@ -125,10 +125,10 @@ namespace Execution.SetOutput
 				// Output, on state, period and ratio all go into one protocol so a single exchange
 				// applies them together.
 				var protocol = new LightProtocol();
-				protocol.Output(this.GetOutput());
-				protocol.IsOn(this.GetOn());
-				protocol.Period(this.GetOnOffPeriod());
-				protocol.Ratio(this.GetOnOffRatio());
+				protocol.Output = this.GetOutput();
+				protocol.IsOn = this.GetOn();
+				protocol.Period = this.GetOnOffPeriod();
+				protocol.Ratio = this.GetOnOffRatio();
 				client.Execute<byte[]>(andonKit.Address, protocol);
 				endTime = DateTime.Now;
 				stopwatch.Stop();

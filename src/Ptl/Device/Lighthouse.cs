@@ -207,7 +207,7 @@ namespace Ptl.Device
 
                         if (lightOnCommand != null)
                         {
-                            LightOnOffProtocol onProtocol = (LightOnOffProtocol)lightOnCommand.Protocol();
+                            LightOnOffProtocol onProtocol = (LightOnOffProtocol)lightOnCommand.Protocol;
                             CurrentAppearance.ON = true;
                             CurrentAppearance.Period = onProtocol.Period;
                             CurrentAppearance.Ratio = onProtocol.Ratio;

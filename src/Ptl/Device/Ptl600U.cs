@@ -406,7 +406,7 @@ namespace Ptl.Device
 						{
 							bool flag = false;
 							bool flag2 = false;
-							Communication.Command.Clear600UMode mode = ((ClearModeProtocol)clearCommand.Protocol()).Mode;
+							Communication.Command.Clear600UMode mode = ((ClearModeProtocol)clearCommand.Protocol).Mode;
 							switch (mode)
 							{
 							// A full clear resets every part of the stored appearance, so a later

@@ -234,7 +234,7 @@ namespace Ptl.Device
             set { this.minorType = value; }
         }
 
-        private F1OkColorAfterPress f1OkColorAfterPress = null;
+        private F1OkColorAfterPress f1OkColorAfterPress;
         public F1OkColorAfterPress F1OkColorAfterPress
         {
             get { return this.f1OkColorAfterPress; }
@@ -318,6 +318,26 @@ namespace Ptl.Device
         internal void RaiseFnPressed()
         {
             this.OnFnPressed();
+        }
+
+        /// <summary>
+        /// 在设备上取消显示（短按取消）后触发。
+        /// </summary>
+        [field: NonSerialized]
+        public event EventHandler Cancelled;
+
+        protected virtual void OnCancelled()
+        {
+            EventHandler cancelled = this.Cancelled;
+            if (cancelled != null)
+            {
+                EventDispatcher.Instance().RaiseEvent(cancelled, this, EventArgs.Empty);
+            }
+        }
+
+        internal void RaiseCancelled()
+        {
+            this.OnCancelled();
         }
 
         [field: NonSerialized]

@@ -11,7 +11,7 @@ using System.Collections.ObjectModel;
 using System.Web;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using UnicastProtocols;
+using LockProtocols;
 
 namespace Ptl.Device {
     /// <summary>
@@ -377,7 +377,7 @@ namespace Ptl.Device {
                         }
                         // The lock state changes only after the device confirmed the command, so
                         // IsLocked reflects the hardware.
-                        this.IsLocked = ((UnicastLockProtocol)queuedCommand.Protocol()).GetLockStatus();
+                        this.IsLocked = ((UnicastLockProtocol)queuedCommand.Protocol).GetLockStatus();
                     }
                 }
 

@@ -208,7 +208,7 @@ namespace Ptl.Device
 		public void LightLampList(byte start, List<LightMode> lightModes)
 		{
 			WriteLightModesCommand task = new WriteLightModesCommand();
-			task.Start = start;
+			task.Channel = start;
 			task.LightModes = lightModes;
 			RemoveHeartbeat();
 			lock (GetSyncRoot())
@@ -925,10 +925,10 @@ namespace Ptl.Device
 		private void SendPushStatus()
 		{
 			GetRunStatusCommand task = new GetRunStatusCommand();
-			task.StatusOne = this.m_StatusOne;
-			task.StatusTwo = this.m_StatusTwo;
-			task.StatusThree = this.m_StatusThree;
-			task.StatusFour = this.m_StatusFour;
+			task.FirstStatus = this.m_StatusOne;
+			task.SecondStatus = this.m_StatusTwo;
+			task.ThirdStatus = this.m_StatusThree;
+			task.FourthStatus = this.m_StatusFour;
 			RemoveHeartbeat();
 			lock (GetSyncRoot())
 			{

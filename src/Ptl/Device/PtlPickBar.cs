@@ -381,7 +381,7 @@ namespace Ptl.Device
                         {
                             // Because the merge turns clears into displays, this branch normally
                             // updates the appearance even after Clear.
-                            LightCommandProtocol displayCommandInfo = (LightCommandProtocol)pickBarDisplayCommand.Protocol();
+                            LightCommandProtocol displayCommandInfo = (LightCommandProtocol)pickBarDisplayCommand.Protocol;
                             for (int i = 0; i < displayCommandInfo.GetLightModes().Count; i++)
                                 this.CurrentAppearance.LightModes[i] = displayCommandInfo.GetLightModes()[i].Clone();
                             for (int i = 0; i < displayCommandInfo.GetDurations().Count; i++)

@@ -6,6 +6,7 @@ namespace Ptl.Device
     public enum PtlRfidType
     {
         T1 = 0,
-        T2 = 1
+        T2 = 1,
+        V1 = 2
     }
 }

@@ -318,7 +318,7 @@ namespace Ptl.Device
                         {
                             // The confirmed look is taken from the command that was sent, not from
                             // the intended list, which may have changed since.
-                            LightModeCommands.LightModesCommand displayCommandInfo = (LightModeCommands.LightModesCommand)teraDisplayCommand.Protocol();
+                            LightModeCommands.LightModesCommand displayCommandInfo = (LightModeCommands.LightModesCommand)teraDisplayCommand.Protocol;
                             for (int i = 0; i < displayCommandInfo.LightModes.Count; i++)
                                 this.CurrentAppearance.LightModes[i] = displayCommandInfo.LightModes[i].Clone();
                             this.OnAppearanceChanged(EventArgs.Empty);

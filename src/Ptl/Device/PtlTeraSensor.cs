@@ -517,7 +517,7 @@ namespace Ptl.Device {
                         LogLightModesAltCommand lightColorsDisplayCommand = command as LogLightModesAltCommand;
                         ClearTeraLogged clearAll = command as ClearTeraLogged;
                         if (lightColorsDisplayCommand != null) {
-                            LightModesProtocol cmd = (LightModesProtocol)(object)lightColorsDisplayCommand.Protocol();
+                            LightModesProtocol cmd = (LightModesProtocol)(object)lightColorsDisplayCommand.Protocol;
                             for (int i = 0; i < cmd.GetLightModes().Count; i++) {
                                 // The current appearance is updated only after a confirmed send;
                                 // it must hold at least as many entries as the command.

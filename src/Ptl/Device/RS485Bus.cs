@@ -6,7 +6,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Threading;
-using CommandQueueExecution;
+using MulticastControl;
 using EventDispatch;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Command;
@@ -212,7 +212,7 @@ namespace Ptl.Device
 
             if (this.unicastCommandQueueExecutor != null)
             {
-                this.unicastCommandQueueExecutor.Stop(waitExecuteThreadQuit);
+                this.unicastCommandQueueExecutor.StopThread(waitExecuteThreadQuit);
                 // Clearing the executor makes the multicast methods throw
                 // InvalidOperationException until the queue is started again.
                 this.unicastCommandQueueExecutor = null;
@@ -250,7 +250,7 @@ namespace Ptl.Device
             if (this.unicastCommandQueueExecutor == null)
                 throw new InvalidOperationException(Resources.NeedStartUnicastCommandQueue);
 
-            this.unicastCommandQueueExecutor.MulticastDisplay900U(addresses, deviceType, displayItem, lightMode, sound, background, mustCollect, enableF1OkColorAfterPress, waitMillisecondsForDisplay);
+            this.unicastCommandQueueExecutor.SendMulticastDisplay(addresses, deviceType, displayItem, lightMode, sound, background, mustCollect, enableF1OkColorAfterPress, waitMillisecondsForDisplay);
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace Ptl.Device
             if (this.unicastCommandQueueExecutor == null)
                 throw new InvalidOperationException(Resources.NeedStartUnicastCommandQueue);
 
-            this.unicastCommandQueueExecutor.MulticastClear900U(addresses);
+            this.unicastCommandQueueExecutor.SendMulticast(addresses);
         }
 
         /// <summary>

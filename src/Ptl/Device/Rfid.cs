@@ -164,7 +164,7 @@ namespace Ptl.Device
                     // A duplicate is still queued when the existing read is one-shot. When the
                     // existing read is in collect mode, nothing is added, since it already
                     // repeats.
-                    if (!command.IsCollectMode)
+                    if (!command.IsEnabled)
                     {
                         RfidReadCommand c = new RfidReadCommand(isCollect, startChannel, channelNumbers);
                         c.TagType = this.MinorType;
@@ -381,7 +381,7 @@ namespace Ptl.Device
                         {
                             GetDeferredCommands().Remove(command);
                             // Collect 模式的读命令重新排到队列末尾，以便持续读取
-                            if (command is RfidReadCommand && (command as RfidReadCommand).IsCollectMode)
+                            if (command is RfidReadCommand && (command as RfidReadCommand).IsEnabled)
                             {
                                 GetDeferredCommands().Add(command);
                             }

@@ -25,6 +25,8 @@ using XGateSerialPortProtocols;
 
 namespace Ptl.Device
 {
+    using LightModeProtocol = XGateLightModeProtocols.LightModeProtocol;
+
     [Serializable]
     public class XGate : XChannelBase, IXmlSerializable
     {
@@ -1079,7 +1081,7 @@ namespace Ptl.Device
                                     changed = true;
                                 }
                                 this.CurrentAppearance.Light = displayLightProtocol.LightMode.Clone();
-                                if (displayLightProtocol.LightMode.Color == LightColor.None)
+                                if (displayLightProtocol.LightMode.Color == LightColor.Off)
                                 {
                                     string successfulText = Resources.ClearXGateSuccessfulResultLight;
                                     Logger.Instance.Write(name, successfulText, LogLevel.Information);

@@ -377,6 +377,32 @@ namespace Ptl.Device.Communication
         }
 
         /// <summary>
+        /// 重启后重新连接：丢弃当前连接，再连接直到XGate重启完毕（最多10次，每次最长为连接超时时间）。
+        /// </summary>
+        public void RebootReconnect()
+        {
+            lock (this.dataExchangerLock)
+            {
+                this.Close();
+                for (int i = 1; ; i++)
+                {
+                    try
+                    {
+                        this.Connection();
+                        return;
+                    }
+                    catch (CommunicationClientConnectException)
+                    {
+                        if (i == 10)
+                        {
+                            throw;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// 重置网关采集地址时间
         /// </summary>
         public void ResetCollectAdressTime()

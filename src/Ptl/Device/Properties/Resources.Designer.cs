@@ -464,7 +464,7 @@ namespace Ptl.Device.Properties
         }
 
         /// <summary>
-        ///   查找 "接收到{0}：&#xD;&#xA;{1}&#xD;&#xA;&#xD;&#xA;报文（字节数组）：&#xD;&#xA;{2}" 的本地化字符串。
+        ///   查找 "接收到{0}：&#xD;&#xA;{1}" 的本地化字符串。
         /// </summary>
         internal static string ReceivedDataFormat
         {
@@ -475,7 +475,7 @@ namespace Ptl.Device.Properties
         }
 
         /// <summary>
-        ///   查找 "发送了{0}：&#xD;&#xA;{1}&#xD;&#xA;&#xD;&#xA;报文（字节数组）：&#xD;&#xA;{2}" 的本地化字符串。
+        ///   查找 "发送了{0}：&#xD;&#xA;{1}" 的本地化字符串。
         /// </summary>
         internal static string SentDataFormat
         {
@@ -497,7 +497,7 @@ namespace Ptl.Device.Properties
         }
 
         /// <summary>
-        ///   查找 "{0}超出{1}～{2}。" 的本地化字符串。
+        ///   查找 "{1}超出范围，截为{0}。" 的本地化字符串。
         /// </summary>
         internal static string StringOutOfRangeFormat
         {
@@ -581,6 +581,72 @@ namespace Ptl.Device.Properties
             get
             {
                 return ResourceStore.GetString("XRelayStopFormat", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   查找 "状态已成功处理命令。" 的本地化字符串。
+        /// </summary>
+        internal static string ClearStatusSuccessfulResult
+        {
+            get
+            {
+                return ResourceStore.GetString("ClearStatusSuccessfulResult", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   查找 " - " 的本地化字符串。
+        /// </summary>
+        internal static string Dash
+        {
+            get
+            {
+                return ResourceStore.GetString("Dash", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   查找 "GB2312" 的本地化字符串。
+        /// </summary>
+        internal static string Ptl900USurfaceTextEncoding
+        {
+            get
+            {
+                return ResourceStore.GetString("Ptl900USurfaceTextEncoding", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   查找 "device" 的本地化字符串。
+        /// </summary>
+        internal static string PtlDeviceNull
+        {
+            get
+            {
+                return ResourceStore.GetString("PtlDeviceNull", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   查找 "ioPort" 的本地化字符串。
+        /// </summary>
+        internal static string PtlIOPortNull
+        {
+            get
+            {
+                return ResourceStore.GetString("PtlIOPortNull", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   查找 "炫彩柱 {0} 已成功处理命令。{1}" 的本地化字符串。
+        /// </summary>
+        internal static string SatelliteLightSuccessfulResultFormat
+        {
+            get
+            {
+                return ResourceStore.GetString("SatelliteLightSuccessfulResultFormat", resourceCulture);
             }
         }
     }

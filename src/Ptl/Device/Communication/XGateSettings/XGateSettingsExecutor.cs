@@ -49,7 +49,7 @@ namespace Ptl.Device.Communication.XGateSettings
         public void SetSerialPortSettings(SerialPortSettings settings)
         {
             var action = new SerialPortProtocols.SerialPortProtocol();
-            action.Settings(settings);
+            action.Settings = settings;
 
             this.client.Execute(action);
         }
@@ -71,7 +71,7 @@ namespace Ptl.Device.Communication.XGateSettings
         public void SetInFrameDelay(InFrameDelay delay)
         {
             var action = new InFrameDelayProtocols.InFrameDelayProtocol();
-            action.Delay(delay);
+            action.Delay = delay;
 
             this.client.Execute(action);
         }
@@ -93,7 +93,7 @@ namespace Ptl.Device.Communication.XGateSettings
         public void SetCommunicationSecurity(CommunicationSecurity communicationSecurity)
         {
             var action = new SecurityProtocols.CommunicationSecurityProtocol();
-            action.Security(communicationSecurity);
+            action.Security = communicationSecurity;
 
             this.client.Execute(action);
         }
@@ -107,7 +107,7 @@ namespace Ptl.Device.Communication.XGateSettings
         {
             var action = new XGateAddressRangeProtocols.DeviceAddressRangeProtocol();
             // busIndex is passed through unchecked, and DeviceAddressRange takes a 1-based index.
-            action.Init(busIndex);
+            action.Value = busIndex;
 
             return this.client.Execute<DeviceAddressRange>(action);
         }
@@ -119,7 +119,7 @@ namespace Ptl.Device.Communication.XGateSettings
         public void SetDeviceAddressRange(DeviceAddressRange range)
         {
             var action = new AddressRangeProtocols.AddressRangeProtocol();
-            action.AddressRange(range);
+            action.AddressRange = range;
 
             this.client.Execute(action);
         }
@@ -152,7 +152,7 @@ namespace Ptl.Device.Communication.XGateSettings
             // forwarded as given.
             foreach (var address in addresses)
             {
-                action.GetAddresses().Add(address);
+                action.Addresses.Add(address);
             }
 
             return this.client.Execute<DevicesOnlineStatus>(action);
@@ -174,7 +174,7 @@ namespace Ptl.Device.Communication.XGateSettings
         /// </summary>
         public DgiotStatic DoReadDgiotStatic()
         {
-            var action = new DgiotStatusProtocols.ReadDgiotStaticRequest();
+            var action = new DgiotStatusProtocols.DgiotStatusProtocol();
             return this.client.Execute<DgiotStatic>(action);
         }
 
@@ -196,21 +196,21 @@ namespace Ptl.Device.Communication.XGateSettings
         public void DoWriteDgiotStatic(DgiotStatic model)
         {
             var action = new NetworkProtocols.NetworkProtocol();
-            action.Init(model);
+            action.Network = model;
             this.client.Execute(action);
         }
 
         public void DoWriteDgiotWifi(DgiotWifi model)
         {
             var action = new WifiProtocols.WifiProtocol();
-            action.Wifi(model);
+            action.Wifi = model;
             this.client.Execute(action);
         }
 
         public void DoWriteDgiotWifiStatic(DgiotStatic model)
         {
             var action = new EthernetProtocols.EthernetProtocol();
-            action.Ethernet(model);
+            action.Ethernet = model;
             this.client.Execute(action);
         }
     }
