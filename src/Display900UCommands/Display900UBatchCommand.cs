@@ -346,6 +346,7 @@ namespace Display900UCommands
                             this.pendingLights.Clear();
                             this.pendingSounds.Clear();
                             this.storedItems.Clear();
+                            p9d.RaiseFnPressed();
                         }
 
                         // Brightness is scheduled once per command, when the last pending item has
