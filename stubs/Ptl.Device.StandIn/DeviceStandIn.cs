@@ -72,6 +72,18 @@ namespace Ptl.Device.StandIn
             }
         }
 
+        /// <summary>How many connections the library has opened so far.</summary>
+        public int Connections
+        {
+            get
+            {
+                lock (this.sync)
+                {
+                    return this.connections.Count;
+                }
+            }
+        }
+
         public List<ReceivedFrame> Received
         {
             get
