@@ -328,6 +328,10 @@ namespace Ptl.Device
             {
                 ModbusClient unicastClient = new ModbusClient(this._ipEndPoint, bus.Index, this._connectTimeoutInMilliseconds, this._sendTimeoutInMilliseconds, this._receiveTimeoutInMilliseconds, mapRS485Address);
                 unicastClient.SetTransactionIdGenerator(this._transactionIdGenerator);
+                if (this._enableHeartBeat)
+                {
+                    unicastClient.SetHeartBeatTrue();
+                }
                 bus.StartUnicastCommandQueue(unicastClient, base.ThrottleSleepMilliseconds);
                 // Dictionary.Add throws for a bus already present, so StopUnicastCommandQueue must
                 // run before starting again.
