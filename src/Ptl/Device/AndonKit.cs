@@ -308,6 +308,8 @@ namespace Ptl.Device
             // Runs at most one deferred command per call; the statistics lock keeps concurrent
             // calls from interleaving.
             if (communicationClient == null) throw new ArgumentNullException("communicationClient");
+            // Lock commands and heartbeats are queued on the base device.
+            base.ProcessCommands(communicationClient);
 
             CommunicationStatistics statistics = null;
             lock (this.GetStatisticsLock())

@@ -125,6 +125,8 @@ namespace Ptl.Device
         {
             if (communicationClient == null)
                 throw new ArgumentNullException("communicationClient");
+            // Lock commands and heartbeats are queued on the base device.
+            base.ProcessCommands(communicationClient);
 
             CommunicationStatistics statistics = null;
             lock (this.GetStatisticsLock())

@@ -422,6 +422,8 @@ namespace Ptl.Device
 			{
 				throw new ArgumentNullException("communicationClient");
 			}
+			// Lock commands and heartbeats are queued on the base device.
+			base.ProcessCommands(communicationClient);
 
 			CommunicationStatistics statistics = null;
 
@@ -632,6 +634,8 @@ namespace Ptl.Device
 			{
 				throw new ArgumentNullException("communicationClient");
 			}
+			// Lock commands and heartbeats are queued on the base device.
+			base.ProcessCommands(communicationClient);
 
 			CommunicationStatistics statistics = null;
 
@@ -997,6 +1001,8 @@ namespace Ptl.Device
 			{
 				throw new ArgumentNullException("communicationClient");
 			}
+			// Lock commands and heartbeats are queued on the base device.
+			base.ProcessCommands(communicationClient);
 
 			CommunicationStatistics statistics = null;
 

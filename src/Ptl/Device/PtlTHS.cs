@@ -185,6 +185,8 @@ namespace Ptl.Device
             {
                 throw new ArgumentNullException("communicationClient");
             }
+            // Lock commands and heartbeats are queued on the base device.
+            base.ProcessCommands(communicationClient);
 
             CommunicationStatistics ret = null;
 
