@@ -49,10 +49,10 @@ namespace LightModeCommands
 			toSendData[5] = (byte)(1 + this.LightsCount) ;
 			toSendData[6] = 0x03;
 
-			// LightModes must hold at least LightsCount entries, or the indexer throws.
+			// Lights beyond the given modes are sent in the default mode.
 			for (int i = 0; i < this.LightsCount && i < PtlTera.MaxLightsCount; i++)
 			{
-				toSendData[7+ i] = this.LightModes[i].ToByte();
+				toSendData[7+ i] = i < this.LightModes.Count ? this.LightModes[i].ToByte() : LightMode.Default.ToByte();
 			}
 			
 			return toSendData;
