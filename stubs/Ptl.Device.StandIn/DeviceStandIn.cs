@@ -22,6 +22,8 @@ namespace Ptl.Device.StandIn
     /// <summary>One request as the stand-in received it.</summary>
     public class ReceivedFrame
     {
+        public byte[] Prefix { get; set; }
+        public byte[] Suffix { get; set; }
         public byte Unit { get; set; }
         public byte[] Pdu { get; set; }
         public byte[] Raw { get; set; }
@@ -162,11 +164,13 @@ namespace Ptl.Device.StandIn
                 {
                     byte[] prefix = ReadExactly(stream, this.RequestPrefixLength);
                     ReceivedFrame frame = this.framing == Framing.ModbusTcp ? ReadModbusTcp(stream) : ReadRtu(stream);
-                    ReadExactly(stream, this.RequestSuffixLength);
+                    byte[] suffix = ReadExactly(stream, this.RequestSuffixLength);
                     if (frame == null)
                     {
                         return;
                     }
+                    frame.Prefix = prefix;
+                    frame.Suffix = suffix;
                     byte[] reply;
                     lock (this.sync)
                     {
