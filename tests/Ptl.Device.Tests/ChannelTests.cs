@@ -54,6 +54,29 @@ namespace Ptl.Device.Tests
         }
 
         [Fact]
+        public void SplitAddressMapperPutsEachBusInItsOwnUnitRange()
+        {
+            using (StandIn.DeviceStandIn standIn = new StandIn.DeviceStandIn())
+            {
+                XGate gate = new XGate(new IPEndPoint(IPAddress.Loopback, standIn.Port), 2, 1000, 500, 500, 0, DefaultRS485AddressMapper.SplittedBy50);
+                Ptl600U device = new Ptl600U(3);
+                gate.Buses[1].Devices.AddOrUpdate(device);
+                gate.StartUnicastCommandQueue();
+                try
+                {
+                    device.Display("M", LightColor.Red);
+                    Assert.True(XGateRun.Until(() => device.CommandCount == 0));
+                    Assert.True(standIn.Received.All(f => f.Unit == 53));
+                }
+                finally
+                {
+                    gate.StopUnicastCommandQueue(true);
+                    gate.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public void LockIsSentAndConfirmedThenInitializeAndRefreshSendTheStateAgain()
         {
             Ptl600U small = new Ptl600U(1);
