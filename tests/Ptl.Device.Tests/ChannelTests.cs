@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Command;
@@ -18,10 +17,7 @@ namespace Ptl.Device.Tests
         [Fact]
         public void ChannelReportsTheMissingGatewayThenDeviceErrorsUntilTheDeviceAnswers()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = XGateRun.FreePort();
             Ptl600U device = new Ptl600U(1);
             XGate gate = new XGate(new IPEndPoint(IPAddress.Loopback, port), 1);
             gate.Buses[0].Devices.AddOrUpdate(device);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using Ptl.Device.Communication.Command;
 using Ptl.Device.StandIn;
 using Xunit;
@@ -129,10 +128,7 @@ namespace Ptl.Device.Tests
         [Fact]
         public void MulticastDisplayFallsBackToSingleDisplaysWhenTheFrameCannotGoOut()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = XGateRun.FreePort();
             Ptl900U device = new Ptl900U(4);
             XGate gate = new XGate(new IPEndPoint(IPAddress.Loopback, port), 1);
             gate.Buses[0].Devices.AddOrUpdate(device);

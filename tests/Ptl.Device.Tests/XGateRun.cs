@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Ptl.Device.StandIn;
 
@@ -32,6 +33,16 @@ namespace Ptl.Device.Tests
             Gate.StopUnicastCommandQueue(true);
             Gate.Dispose();
             StandIn.Dispose();
+        }
+
+        /// <summary>A loopback port that nothing listens on.</summary>
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         /// <summary>Waits for a condition the bus thread brings about.</summary>
