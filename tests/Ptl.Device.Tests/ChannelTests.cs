@@ -21,8 +21,9 @@ namespace Ptl.Device.Tests
             Ptl600U device = new Ptl600U(1);
             XGate gate = new XGate(new IPEndPoint(IPAddress.Loopback, port), 1);
             gate.Buses[0].Devices.AddOrUpdate(device);
-            int connectionErrors = 0, deviceErrors = 0;
+            int connectionErrors = 0, deviceErrors = 0, connectedChanges = 0;
             gate.Buses[0].CommunicationClientConnectionError += (s, e) => connectionErrors++;
+            gate.Buses[0].CommunicationClientConnectedChanged += (s, e) => connectedChanges++;
             device.Error += (s, e) => deviceErrors++;
             device.Display("X", LightColor.Red);
             gate.StartUnicastCommandQueue();
@@ -37,6 +38,7 @@ namespace Ptl.Device.Tests
                     standIn.SetReply(1, new byte[] { 0x10 }, null);
                     Assert.True(XGateRun.Until(() => deviceErrors > 0 && device.InError == true, 10000));
                     Assert.True(gate.Buses[0].CommunicationClient.Connected.Value);
+                    Assert.Equal(2, connectedChanges);
 
                     standIn.SetReply(1, new byte[] { 0x10 }, 0x10, 0x00);
                     Assert.True(XGateRun.Until(() => device.InError == false && device.CommandCount == 0, 10000));
