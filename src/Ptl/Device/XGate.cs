@@ -873,7 +873,7 @@ namespace Ptl.Device
         public void ClearLight()
         {
             // No mode is set, so the protocol's default LightMode is sent. The worker logs it as a
-            // clear when its color is None.
+            // clear when its color is Off.
             LightModeProtocol command = new LightModeProtocol();
             lock (this._syncRootCommandQueue)
             {

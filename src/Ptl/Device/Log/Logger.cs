@@ -13,7 +13,7 @@ namespace Ptl.Device.Log
         public static ILogger Instance
         {
             get { return instance; }
-            set { instance = value ?? new DefaultTextFileLogger(); }
+            set { instance = value; }
         }
     }
 }
