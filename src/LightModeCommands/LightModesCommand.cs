@@ -49,10 +49,10 @@ namespace LightModeCommands
 			toSendData[5] = (byte)(1 + this.LightsCount) ;
 			toSendData[6] = 0x03;
 
-			// Lights beyond the given modes are sent in the default mode.
+			// LightModes must hold at least LightsCount entries, or the indexer throws.
 			for (int i = 0; i < this.LightsCount && i < PtlTera.MaxLightsCount; i++)
 			{
-				toSendData[7+ i] = i < this.LightModes.Count ? this.LightModes[i].ToByte() : LightMode.Default.ToByte();
+				toSendData[7+ i] = this.LightModes[i].ToByte();
 			}
 			
 			return toSendData;

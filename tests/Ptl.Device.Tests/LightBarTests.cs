@@ -35,12 +35,17 @@ namespace Ptl.Device.Tests
             using (XGateRun run = new XGateRun(device))
             {
                 run.Gate.StartUnicastCommandQueue();
+                device.Display(7, LightColor.Cyan);
+                Assert.True(XGateRun.Until(() => device.CurrentAppearance.LightModes[7].Color == LightColor.Cyan));
+
                 device.Display(new List<LightColor> { LightColor.Green, LightColor.Blue });
-                Assert.True(run.StandIn.WaitFor(14, BarFrame));
+                Assert.True(XGateRun.Until(() => run.StandIn.Count(14, BarFrame) == 2));
                 byte[] frame = run.StandIn.Received.Last(f => f.Unit == 14).Pdu;
                 Assert.Equal(7 + device.LightsCount, frame.Length);
                 Assert.Equal(new[] { (byte)LightColor.Green, (byte)LightColor.Blue, LightMode.Default.ToByte() }, frame.Skip(7).Take(3));
+                Assert.Equal(LightMode.Default.ToByte(), frame[7 + 7]);
                 Assert.True(XGateRun.Until(() => device.CommandCount == 0));
+                Assert.Equal(LightMode.Default.ToByte(), device.CurrentAppearance.LightModes[7].ToByte());
 
                 device.Clear();
                 Assert.True(run.StandIn.WaitFor(14, new byte[] { 0x10, 0x00, 0x00, 0x00, 0x00, 0x0A, 0x00 }));

@@ -167,6 +167,8 @@ namespace Ptl.Device
                     lightMode.Color = LightColor.Off;
                 displayCommand.LightModes.Add(lightMode ?? LightMode.Default);
             }
+            while (displayCommand.LightModes.Count < this.LightsCount)
+                displayCommand.LightModes.Add(LightMode.Default);
 
             LogLightModesCommand digest = new LogLightModesCommand(displayCommand);
 
