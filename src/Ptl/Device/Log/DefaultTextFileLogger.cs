@@ -63,7 +63,10 @@ namespace Ptl.Device.Log
             lock (this.writeLock)
             {
                 System.IO.Directory.CreateDirectory(this.Directory);
-                File.AppendAllText(Path.Combine(this.Directory, now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".log"), line, Encoding.UTF8);
+                using (StreamWriter writer = new StreamWriter(new FileStream(Path.Combine(this.Directory, now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite), Encoding.UTF8))
+                {
+                    writer.Write(line);
+                }
             }
         }
 
