@@ -163,8 +163,8 @@ namespace Ptl.Device.StandIn
                 while (!this.stopped)
                 {
                     byte[] prefix = ReadExactly(stream, this.RequestPrefixLength);
-                    ReceivedFrame frame = this.framing == Framing.ModbusTcp ? ReadModbusTcp(stream) : ReadRtu(stream);
-                    byte[] suffix = ReadExactly(stream, this.RequestSuffixLength);
+                    ReceivedFrame frame = this.framing == Framing.ModbusTcp ? ReadModbusTcp(stream) : ReadRtu(stream, this.RequestSuffixLength);
+                    byte[] suffix = this.framing == Framing.ModbusTcp ? ReadExactly(stream, this.RequestSuffixLength) : frame?.Suffix;
                     if (frame == null)
                     {
                         return;
@@ -226,10 +226,10 @@ namespace Ptl.Device.StandIn
             return new byte[] { request.Raw[0], request.Raw[1], 0, 0, (byte)(length >> 8), (byte)length, request.Unit }.Concat(reply).ToArray();
         }
 
-        private static ReceivedFrame ReadRtu(NetworkStream stream)
+        private static ReceivedFrame ReadRtu(NetworkStream stream, int suffixLength)
         {
-            // An RTU frame carries no length: read until the bytes end in their own CRC and nothing
-            // more follows at once.
+            // An RTU frame carries no length: read until the bytes, less the suffix, end in their
+            // own CRC and nothing more follows at once.
             List<byte> bytes = new List<byte>();
             byte[] buffer = new byte[1024];
             do
@@ -242,9 +242,9 @@ namespace Ptl.Device.StandIn
                 bytes.AddRange(buffer.Take(count));
                 Thread.Sleep(5);
             }
-            while (stream.DataAvailable || !CrcMatches(bytes));
-            byte[] raw = bytes.ToArray();
-            return new ReceivedFrame { Unit = raw[0], Pdu = raw.Skip(1).Take(raw.Length - 3).ToArray(), Raw = raw };
+            while (stream.DataAvailable || !CrcMatches(bytes.Take(bytes.Count - suffixLength).ToList()));
+            byte[] raw = bytes.Take(bytes.Count - suffixLength).ToArray();
+            return new ReceivedFrame { Unit = raw[0], Pdu = raw.Skip(1).Take(raw.Length - 3).ToArray(), Raw = raw, Suffix = bytes.Skip(raw.Length).ToArray() };
         }
 
         private byte[] RtuReply(byte unit, byte[] reply)

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Command;
 using Ptl.Device.Communication.XGateConfig;
 using Ptl.Device.Communication.XGateSettings;
+using Ptl.Device.Log;
 using Ptl.Device.StandIn;
 using Xunit;
 
@@ -90,6 +92,20 @@ namespace Ptl.Device.Tests
                 Assert.Equal(new byte[] { 0xA1, 0xA2 }, prefix);
                 Assert.Equal(new byte[] { 0xC1 }, suffix);
             }
+
+            // An RTU reply whose suffix comes in the same burst as the frame.
+            using (DeviceStandIn standIn = new DeviceStandIn(Framing.Rtu) { RequestPrefixLength = 2, RequestSuffixLength = 1, ReplyPrefix = new byte[] { 0xA1, 0xA2 }, ReplySuffix = new byte[] { 0xC1 } })
+            using (TcpTransparentClient client = new TcpTransparentClient(new IPEndPoint(IPAddress.Loopback, standIn.Port)))
+            {
+                byte[] suffix = null;
+                client.InterceptorSuffixReceived += (s, e) => suffix = e.AdditionalData;
+                client.ProtocolInterceptor = new Wrapper();
+                standIn.SetReply(3, new byte[] { 0x03, 0x00, 0x00, 0x00, 0x0E }, 0x03, 0x04, 0x01, 0xF4, 0x00, 0xC8);
+
+                Assert.Equal(500, client.Execute(3, new SensorValues.SensorValueProtocol()).Humidity);
+                Assert.Equal(new byte[] { 0xC1 }, suffix);
+                Assert.Equal(new byte[] { 0xCC }, standIn.Received.Single().Suffix);
+            }
         }
 
         [Fact]
@@ -112,7 +128,19 @@ namespace Ptl.Device.Tests
                 };
                 WifiXGateConfigExecutor executor = new WifiXGateConfigExecutor();
 
-                Assert.True(executor.ConfigAndReboot(entity));
+                // The r1 reply carries the device password: it stays out of the text log.
+                DefaultTextFileLogger logger = (DefaultTextFileLogger)Logger.Instance;
+                string directory = logger.Directory;
+                logger.Directory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                try
+                {
+                    Assert.True(executor.ConfigAndReboot(entity));
+                    Assert.DoesNotContain(module.Mac + ",old", File.ReadAllText(Directory.GetFiles(logger.Directory).Single()));
+                }
+                finally
+                {
+                    logger.Directory = directory;
+                }
                 Assert.Equal(new[] { "HF-A11ASSISTHREAD", "+ok", "r1", "c0,net", "c1,WPA2PSK,AES,appass", "c2,10.1.1.5,255.255.255.0,10.1.1.1", "c3,admin,new", "c5" }, module.Commands);
 
                 Assert.True(executor.Reboot(entity));

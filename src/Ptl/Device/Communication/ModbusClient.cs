@@ -209,7 +209,11 @@ namespace Ptl.Device.Communication
                 if (this.socket == null)
                 {
                     string host = this.ipEndPoint.Address.ToString();
-                    AutoResetEvent hostEvent = HostEventsDictionary[host];
+                    AutoResetEvent hostEvent;
+                    lock (participantsLock)
+                    {
+                        hostEvent = HostEventsDictionary[host];
+                    }
                     // Blocks until no other client is connecting to this host. The event resets
                     // itself, so only one waiter goes on.
                     hostEvent.WaitOne();

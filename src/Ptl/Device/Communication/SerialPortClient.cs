@@ -377,12 +377,17 @@ namespace Ptl.Device.Communication
             {
               interceptorPrefixData = new byte[prefixLen];
               // The prefix is read before the main frame, so it never enters the address or CRC
-              // checks.
-              this.serialPort.Read(interceptorPrefixData, 0, interceptorPrefixData.Length);
+              // checks. Read may return fewer bytes than asked, so it reads until all have come.
+              for (int read = 0; read < prefixLen; )
+              {
+                read += this.serialPort.Read(interceptorPrefixData, read, prefixLen - read);
+              }
               this.OnInterceptorPrefixReceived(new ProtocolInterceptorResponseAdditionalDataEventArgs(requestWrapDatas, interceptorPrefixData));
             }
           }
 
+          // A suffix may come in the same burst as the frame, so the CRC check below leaves it out.
+          int suffixLen = this.ProtocolInterceptor == null ? 0 : this.ProtocolInterceptor.GetResponseSuffixLength(protocolRequestData.Length, requestWrapDatas);
           var readBuffer = new byte[1024];
           // This first Read blocks until at least one byte arrives, or throws a TimeoutException
           // after ReadTimeout. That exception goes to the catch below.
@@ -399,13 +404,13 @@ namespace Ptl.Device.Communication
             }
 
             //如果小于能通信的最小帧长，继续读，直到Timeout
-            if (readLength >= 3)
+            if (readLength >= 3 + suffixLen)
             {
               //如果CRC，则停止读
-              var crc = Crc.Calculate(readBuffer, 0, readLength - 2);
+              var crc = Crc.Calculate(readBuffer, 0, readLength - suffixLen - 2);
               // The two CRC bytes are compared in the same order that CreateDeviceSentData appends
               // them.
-              if (crc[0] == readBuffer[readLength - 2] && crc[1] == readBuffer[readLength - 1])
+              if (crc[0] == readBuffer[readLength - suffixLen - 2] && crc[1] == readBuffer[readLength - suffixLen - 1])
               {
                 //再 sleep(1), 防止粘帧
                 Thread.Sleep(1);
@@ -423,11 +428,12 @@ namespace Ptl.Device.Communication
           byte[] interceptorSuffixData = null;
           if (this.ProtocolInterceptor != null)
           {
-            int suffixLen = this.ProtocolInterceptor.GetResponseSuffixLength(protocolRequestData.Length, requestWrapDatas);
-            if (suffixLen > 0)
+            if (suffixLen > 0 && readLength >= suffixLen)
             {
+              // The suffix was read with the frame: it is the last suffixLen bytes.
               interceptorSuffixData = new byte[suffixLen];
-              this.serialPort.Read(interceptorSuffixData, 0, interceptorSuffixData.Length);
+              readLength -= suffixLen;
+              Array.Copy(readBuffer, readLength, interceptorSuffixData, 0, suffixLen);
               this.OnInterceptorSuffixReceived(new ProtocolInterceptorResponseAdditionalDataEventArgs(requestWrapDatas, interceptorSuffixData));
             }
           }
@@ -463,6 +469,11 @@ namespace Ptl.Device.Communication
           if (responseAddress != address)
           {
             Logger.Instance.Write(logSourceName, string.Format(CultureInfo.CurrentCulture, Resources.DeviceAddressNotTheSameFormat, responseAddress, address), LogLevel.Warning);
+          }
+          else if (readLength < 3)
+          {
+            // Too short to hold a CRC.
+            Logger.Instance.Write(logSourceName, string.Format(CultureInfo.CurrentCulture, Resources.CrcNotTheSameFormat, BitConverter.ToString(readBuffer, 0, readLength), string.Empty), LogLevel.Warning);
           }
           else
           {
@@ -537,14 +548,12 @@ namespace Ptl.Device.Communication
     /// <param name="disposing">True if managed and unmanaged resources, false if unmanaged resources only.</param>
     protected override void Dispose(bool disposing)
     {
-      // Disconnect runs on both the Dispose path and the finalizer path. Only the managed field is
-      // cleared when disposing.
+      // The serial port is a managed object with its own finalizer, so only Dispose closes it.
       base.Dispose(disposing);
-
-      this.Disconnect();
 
       if (disposing) //仅托管资源
       {
+        this.Disconnect();
         this.portName = null;
       }
     }

@@ -321,7 +321,7 @@ namespace Ptl.Device.Communication
             //log
             bool isDefaultTextFileLogger = Logger.Instance.GetType() == typeof(DefaultTextFileLogger);
             DefaultTextFileLogger textFileLogger = Logger.Instance as DefaultTextFileLogger;
-            string logName = this.Name + "(0x" + address.ToString();
+            string logName = this.Name + "(0x" + address.ToString("X2") + ")";
 
             // A connect failure is thrown here, outside the try, so the catch below does not retry
             // it.
@@ -357,6 +357,9 @@ namespace Ptl.Device.Communication
                     }
 
                     //接收响应数据(不包括附加数据)
+                    // A suffix may come in the same burst as the frame, so the CRC check below
+                    // leaves it out.
+                    int suffixLength = this.ProtocolInterceptor == null ? 0 : this.ProtocolInterceptor.GetResponseSuffixLength(actualRequestData.Length, wrapDatas);
                     byte[] rawResponseData = new byte[1024];
                     // The first Receive blocks up to receiveTimeout and throws on timeout. It
                     // returns whatever has arrived, which may be a partial frame.
@@ -378,11 +381,11 @@ namespace Ptl.Device.Communication
                         }
 
                         // Three bytes is the shortest frame: the address plus 2 CRC bytes.
-                        if (totalReceive >= 3)
+                        if (totalReceive >= 3 + suffixLength)
                         {
-                            byte[] actualCrc = Crc.Calculate(rawResponseData, 0, totalReceive - 2);//校验数据
-                            if (actualCrc[0] == rawResponseData[totalReceive - 2] &&
-                                actualCrc[1] == rawResponseData[totalReceive - 2 + 1])
+                            byte[] actualCrc = Crc.Calculate(rawResponseData, 0, totalReceive - suffixLength - 2);//校验数据
+                            if (actualCrc[0] == rawResponseData[totalReceive - suffixLength - 2] &&
+                                actualCrc[1] == rawResponseData[totalReceive - suffixLength - 2 + 1])
                             {
                                 Thread.Sleep(1);
                                 if (this.socket.Available == 0)
@@ -397,10 +400,12 @@ namespace Ptl.Device.Communication
                     byte[] suffixData = null;
                     if (this.ProtocolInterceptor != null)
                     {
-                        int suffixLength = this.ProtocolInterceptor.GetResponseSuffixLength(actualRequestData.Length, wrapDatas);
-                        if (suffixLength > 0)
+                        if (suffixLength > 0 && totalReceive >= suffixLength)
                         {
-                            suffixData = ReceiveAvailableData(suffixLength);
+                            // The suffix was received with the frame: it is the last bytes.
+                            suffixData = new byte[suffixLength];
+                            totalReceive -= suffixLength;
+                            Array.Copy(rawResponseData, totalReceive, suffixData, 0, suffixLength);
                             OnInterceptorSuffixReceived(new ProtocolInterceptorResponseAdditionalDataEventArgs(wrapDatas, suffixData));
                         }
                     }
@@ -444,6 +449,16 @@ namespace Ptl.Device.Communication
                             Resources.DeviceAddressNotTheSameFormat,
                             actualAddress,
                             address),
+                            LogLevel.Warning);
+                    }
+                    else if (totalReceive < 3)
+                    {
+                        // Too short to hold a CRC.
+                        Logger.Instance.Write(logName,
+                            string.Format(CultureInfo.CurrentCulture,
+                            Resources.CrcNotTheSameFormat,
+                            BitConverter.ToString(rawResponseData, 0, totalReceive),
+                            string.Empty),
                             LogLevel.Warning);
                     }
                     else

@@ -179,20 +179,17 @@ namespace Ptl.Device.Communication.Command
 					var v = value.Substring(0, i);
 					var l = Ptl900U.SurfaceTextEncoding.GetByteCount(v);
 					if(l <= Ptl900U.FixUnitLength) {
-						// A truncated value is not padded, so it may end up shorter in bytes than
-						// FixUnitLength.
 						if(v.Length < value.Length) {
 							var oldValue = value;
 							value = v;
 							Logger.Instance.Write(GetType().Name, String.Format(CultureInfo.CurrentCulture, Resources.StringOutOfRangeFormat, value, oldValue), LogLevel.Information);
-						} else {
-							// Pads by encoded byte count, not characters: with FixUnitLength 4 and
-							// a 2-byte character, two spaces are added.
-							for(int s = l; s < Ptl900U.FixUnitLength; s++) {
-								v += " ";
-							}
-							value = v;
 						}
+						// Pads by encoded byte count, not characters: with FixUnitLength 4 and
+						// a 2-byte character, two spaces are added. A truncated value is padded too.
+						for(int s = l; s < Ptl900U.FixUnitLength; s++) {
+							v += " ";
+						}
+						value = v;
 						break;
 					}
 				}

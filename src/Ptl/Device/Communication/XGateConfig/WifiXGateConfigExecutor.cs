@@ -57,9 +57,10 @@ namespace Ptl.Device.Communication.XGateConfig
             using (var socket = CreateSocket(multicastEndPoint))
             {
                 // The r1 reply is only checked for "+ok" here. Unlike Reboot, no password is
-                // compared before configuration.
+                // compared before configuration. It is hidden in the log, because the reply
+                // contains the device password.
                 string findDeviceCommand = "r1";
-                string findDevice = Communicate(socket, multicastEndPoint, findDeviceCommand);
+                string findDevice = Communicate(socket, multicastEndPoint, findDeviceCommand, true);
                 if (IsOkData(findDevice))
                 {
                     // 连接AP
@@ -208,10 +209,9 @@ namespace Ptl.Device.Communication.XGateConfig
                     logger.Log(GetType().Name, string.Format(CultureInfo.CurrentCulture, Properties.Resources.SentDataFormat, multicastEndPoint, "HF-A11ASSISTHREAD"));
                 }
 
-                // Counts 1 ms sleeps as a wait of roughly 2000 iterations. Real elapsed time is
-                // longer because Sleep(1) usually lasts more than 1 ms.
-                var timeout = 0;
-                while (timeout < DefaultConnectProtocolTimeout.TotalMilliseconds)
+                // Waits by the clock, because Sleep(1) usually lasts more than 1 ms.
+                var timeout = DateTime.Now + DefaultConnectProtocolTimeout;
+                while (DateTime.Now < timeout)
                 {
                     Thread.Sleep(1);
                     if (udpClient.Client.Available > 0)
@@ -230,7 +230,6 @@ namespace Ptl.Device.Communication.XGateConfig
                         }
                         break;
                     }
-                    timeout++;
                 }
                 udpClient.Send(c1, c1.Length, multicastEndPoint);
                 if (loggerIsTxt)

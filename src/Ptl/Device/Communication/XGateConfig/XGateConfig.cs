@@ -6,6 +6,7 @@ namespace Ptl.Device.Communication.XGateConfig
     using System.Net;
     using System.Net.Sockets;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading;
     using Ptl.Device.Log;
     using XGateConfigCodec;
@@ -151,6 +152,8 @@ namespace Ptl.Device.Communication.XGateConfig
                 // already answered.
                 Thread.Sleep((int)this.searchProtocolTimeout.TotalMilliseconds);
                 receiveThread.Abort();
+                // The list is read below only once the thread can no longer add to it.
+                receiveThread.Join();
             }
 
             // 协议解析
@@ -207,6 +210,11 @@ namespace Ptl.Device.Communication.XGateConfig
                             {
                                 byte[] bytes = new Byte[1024];
                                 int numBytesRead = netStream.Read(bytes, 0, bytes.Length);
+                                // Zero bytes: the device has closed its side, nothing more comes.
+                                if (numBytesRead == 0)
+                                {
+                                    break;
+                                }
                                 byte[] data = new byte[numBytesRead];
                                 System.Array.Copy(bytes, data, numBytesRead);
                                 if (loggerIsTxt)
@@ -234,6 +242,7 @@ namespace Ptl.Device.Communication.XGateConfig
                 netStream.Close();
                 tcpClient.Close();
                 receiveThread.Abort();
+                receiveThread.Join();
             }
 
             // 协议解析
@@ -278,8 +287,8 @@ namespace Ptl.Device.Communication.XGateConfig
         }
 
         /// <summary>
-        /// Sends one broadcast and keeps only the first datagram received within
-        /// usualProtocolTimeout. Returns null when nothing arrives, which is left to the codec
+        /// Sends one broadcast and keeps only the first datagram other than its own request received
+        /// within usualProtocolTimeout. Returns null when nothing arrives, which is left to the codec
         /// validators.
         /// </summary>
         private Byte[] SendUdpRequest(Byte[] requestCmd)
@@ -303,7 +312,13 @@ namespace Ptl.Device.Communication.XGateConfig
                         try
                         {
                             var ep = this.multicastEndPoint;
-                            responseMessages = udpClient.Receive(ref ep);
+                            var data = udpClient.Receive(ref ep);
+                            // The broadcast comes back to this bound port too: that is not the reply.
+                            if (data.SequenceEqual(requestCmd))
+                            {
+                                continue;
+                            }
+                            responseMessages = data;
                             if (loggerIsTxt)
                             {
                                 logger.Log(GetType().Name, string.Format(CultureInfo.CurrentCulture, Properties.Resources.ReceivedDataFormat, ep, BitConverter.ToString(responseMessages)));
