@@ -62,9 +62,8 @@ namespace BatteryCommands
                 // the exchange before the power result is handed on.
                 giveOutPowerBattery.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, collectPowerStatusProtocol, executeStartTime, protocolExecuteEndTime));
                 BatterySearchPowerArgs arguments = new BatterySearchPowerArgs(batteryPowerResult);
-                // This runs inside the try block, so an exception thrown by a search handler is
-                // caught, counted as a failed exchange and raises an error event, even though a
-                // successful exchange was already recorded.
+                // OnBatterySearch reports an exception thrown by a search handler to
+                // EventSubscriber, so it does not reach the catch below.
                 giveOutPowerBattery.OnBatterySearch(arguments);
                 result.SetSuccess(true);
                 ptlDevice.InError = false;

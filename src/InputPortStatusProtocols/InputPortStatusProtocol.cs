@@ -1,3 +1,4 @@
+using System;
 using Ptl.Device.Communication.Command;
 
 namespace InputPortStatusProtocols
@@ -11,8 +12,8 @@ namespace InputPortStatusProtocols
 
         public InputPortStatus FromReceivedData(byte[] receivedData)
         {
-            // Unknown byte values and replies of the wrong length all fall through to
-            // InitiallyLow, so they read like a real low input.
+            // Unknown byte values and replies of the wrong length are no status: they throw, so the
+            // exchange counts as failed instead of reading like a real low input.
             if (receivedData.Length == 5)
             {
                 if (receivedData[3] == 0x00)
@@ -32,7 +33,7 @@ namespace InputPortStatusProtocols
                     return InputPortStatus.HighToLow;
                 }
             }
-            return InputPortStatus.InitiallyLow;
+            throw new FormatException(BitConverter.ToString(receivedData));
         }
 
         public byte[] ToSendData()

@@ -107,8 +107,11 @@ namespace MulticastControl
 
                     // This runs after every device, so one pass takes at least device count times
                     // scanInterval. For example, 20 devices at 10 ms is 200 ms, plus the 15 ms
-                    // below.
-                    Thread.Sleep(scanInterval);
+                    // below. An interval of 0 or less means no sleep.
+                    if (scanInterval > 0)
+                    {
+                        Thread.Sleep(scanInterval);
+                    }
                 }
 
                 Thread.Sleep(15);
@@ -212,10 +215,17 @@ namespace MulticastControl
             // failures are only logged or handled by the per-device fallback.
             ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object state)
             {
-                Thread.CurrentThread.Name = string.Format(CultureInfo.InvariantCulture,
-                    "{0}({1})",
-                    this.GetType().FullName,
-                    this.rs485Bus.CommunicationClient.Name);
+                // A pool thread may come back named by an earlier work item, and a name is set once.
+                try
+                {
+                    Thread.CurrentThread.Name = string.Format(CultureInfo.InvariantCulture,
+                        "{0}({1})",
+                        this.GetType().FullName,
+                        this.rs485Bus.CommunicationClient.Name);
+                }
+                catch (InvalidOperationException)
+                {
+                }
 
                 //等待RsBus执行完命令
                 for (int i = 0; i < 1000; i++)//必须使用计数，防止有设备不停地发命令

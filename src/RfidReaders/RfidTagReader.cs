@@ -64,8 +64,9 @@ namespace RfidReaders
 				int cnt = data[1] / Count;
 				byte[] each = new byte[cnt];
 				    
-				// Blocks start at index 2 and step by the per-tag size.
-				for (int i = 2; cnt > 0 && i < data.Length; i +=cnt)
+				// Blocks start at index 2 and step by the per-tag size; a partial block at the end is
+				// left out.
+				for (int i = 2; cnt > 0 && i + cnt <= data.Length; i +=cnt)
 				{
 					Array.Copy(data, i, each, 0, cnt);	
 					  

@@ -56,13 +56,16 @@ namespace Ptl.Device.Tests
         {
             using (StandIn.DeviceStandIn standIn = new StandIn.DeviceStandIn())
             {
-                XGate gate = new XGate(new IPEndPoint(IPAddress.Loopback, standIn.Port), 2, 1000, 500, 500, 0, DefaultRS485AddressMapper.SplittedBy50);
+                // A throttle below 0 means no sleep between devices.
+                XGate gate = new XGate(new IPEndPoint(IPAddress.Loopback, standIn.Port), 2, 1000, 500, 500, -1, DefaultRS485AddressMapper.SplittedBy50);
                 Ptl600U device = new Ptl600U(3);
                 gate.Buses[1].Devices.AddOrUpdate(device);
                 gate.StartUnicastCommandQueue();
                 try
                 {
                     device.Display("M", LightColor.Red);
+                    Assert.True(XGateRun.Until(() => device.CommandCount == 0));
+                    device.Display("N", LightColor.Red);
                     Assert.True(XGateRun.Until(() => device.CommandCount == 0));
                     Assert.True(standIn.Received.All(f => f.Unit == 53));
                 }

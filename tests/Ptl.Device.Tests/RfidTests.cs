@@ -30,6 +30,13 @@ namespace Ptl.Device.Tests
                 int count = run.StandIn.Count(8, ReadTwo);
                 System.Threading.Thread.Sleep(300);
                 Assert.Equal(count, run.StandIn.Count(8, ReadTwo));
+
+                // A byte past the last whole tag block is left out of the tags.
+                run.StandIn.SetReply(8, ReadTwo, 0x03, 0x05, (byte)'A', (byte)'B', (byte)'C', 0x00, (byte)'D');
+                int before = reads.Count;
+                device.Read(false, 1, 2);
+                Assert.True(XGateRun.Until(() => reads.Count == before + 1));
+                Assert.Equal(new[] { "AB", "C*" }, reads[before].Result);
             }
         }
 
