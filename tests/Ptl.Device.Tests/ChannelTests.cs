@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Command;
 using Ptl.Device.Log;
@@ -130,6 +131,12 @@ namespace Ptl.Device.Tests
                 device.ResetCommunicationStatistics();
                 Assert.Equal(0, device.CommunicationStatistics.TotalCount);
 
+                // Two statistics merged into each other at once on two threads.
+                CommunicationStatistics first = new CommunicationStatistics(), second = new CommunicationStatistics();
+                first.Add(true, TimeSpan.FromMilliseconds(1));
+                Task[] merges = { Task.Run(() => { for (int i = 0; i < 20000; i++) first.Merge(second); }), Task.Run(() => { for (int i = 0; i < 20000; i++) second.Merge(first); }) };
+                Assert.True(Task.WaitAll(merges, 10000));
+
                 string log = File.ReadAllText(Directory.GetFiles(logger.Directory, "*.log").OrderBy(File.GetLastWriteTime).Last());
                 Assert.Contains("00-00-00-06-01-03-00-00-00-03", log);
             }
@@ -143,7 +150,14 @@ namespace Ptl.Device.Tests
             {
                 string handlerThread = null;
                 Exception reported = null;
-                EventHandler<UnhandledEventExceptionEventArgs> onUnhandled = (s, e) => reported = e.Exception;
+                int reports = 0;
+                // A report handler that throws is itself reported no further.
+                EventHandler<UnhandledEventExceptionEventArgs> onUnhandled = (s, e) =>
+                {
+                    reported = e.Exception;
+                    reports++;
+                    throw new InvalidOperationException("report");
+                };
                 EventSubscriber.UnhandledException += onUnhandled;
                 device.AppearanceChanged += (s, e) =>
                 {
@@ -157,7 +171,9 @@ namespace Ptl.Device.Tests
                     device.Display("T", LightColor.Red);
                     Assert.True(XGateRun.Until(() => reported != null));
                     Assert.Equal("EventDispatch.EventDispatcher", handlerThread);
+                    Thread.Sleep(100);
                     Assert.Equal("handler", reported.Message);
+                    Assert.Equal(1, reports);
 
                     EventThreadConfiguration.Mode = EventThreadMode.CommunicationThread;
                     reported = null;

@@ -49,6 +49,7 @@ namespace Ptl.Device.Tests
                 {
                     relay.StopUnicastCommandQueue(true);
                     relay.Dispose();
+                    relay.Dispose();
                 }
             }
         }

@@ -13,6 +13,12 @@ namespace Ptl.Device
     public class CommunicationStatistics : IXmlSerializable
     {
         private readonly object instanceSyncLocker = new object();
+
+        /// <summary>
+        /// Taken before the two instance locks of a merge, so two merges never take them in opposite
+        /// order.
+        /// </summary>
+        private static readonly object mergeSyncLocker = new object();
         /// <summary>
         /// Keys are whole milliseconds and values are counts of occurrences; SortedDictionary keeps
         /// the XML output in ascending duration order.
@@ -120,10 +126,11 @@ namespace Ptl.Device
         /// <param name="another">要合并的通讯统计。</param>
         public void Merge(CommunicationStatistics another)
         {
-            // Merging null does nothing. The receiver's lock is taken before the argument's, so
-            // two threads merging a pair of instances in opposite directions can deadlock.
+            // Merging null does nothing. The receiver's lock is taken before the argument's, and
+            // only under the merge lock, so merging a pair in opposite directions cannot deadlock.
             if (another == null) return;
 
+            lock (mergeSyncLocker)
             lock (this.instanceSyncLocker)
             {
                 lock (another.instanceSyncLocker)

@@ -56,14 +56,16 @@ namespace Ptl.Device
 
             Logger.Instance.Write(typeof(EventSubscriber).Name,
                 e.Exception.ToString(), LogLevel.Error);
+            // An exception from an UnhandledException handler is only logged: reported to the
+            // same handler, it would come back here without end.
+            if (e.SourceEventArgs is UnhandledEventExceptionEventArgs)
+                return;
             try
             {
                 EventHandler<UnhandledEventExceptionEventArgs> handler = unhandledException;
                 if (handler != null)
                 {
-                    // The report is itself dispatched as an event; an exception from an
-                    // UnhandledException handler comes back here and is reported again through the
-                    // same path.
+                    // The report is itself dispatched as an event.
                     EventDispatcher.Instance().RaiseGenericEvent<UnhandledEventExceptionEventArgs>(handler, null, e);
                 }
             }

@@ -29,9 +29,9 @@ namespace Ptl.Device
                 case "00":
                     return MTCInputStatus.None;
                 case "10":
-                    return MTCInputStatus.PushOver;
-                case "01":
                     return MTCInputStatus.BackOver;
+                case "01":
+                    return MTCInputStatus.PushOver;
                 case "11":
                     return MTCInputStatus.Error;
                 // Cannot occur for two binary digits; kept so the switch always returns.

@@ -936,6 +936,12 @@ namespace Ptl.Device
 			RemoveHeartbeat();
 			lock (GetSyncRoot())
 			{
+				// An older switch command still queued carries an older state: this one replaces it.
+				for (int i = GetDeferredCommands().Count - 1; i >= 0; i--)
+				{
+					if (GetDeferredCommands()[i] is GetRunStatusCommand)
+						GetDeferredCommands().RemoveAt(i);
+				}
 				// Insert(0) puts the switch settings ahead of every queued command, including a
 				// pending collect-input poll. ProcessCommands always takes element 0 next, so the
 				// new settings are sent on the next cycle.

@@ -258,8 +258,9 @@ namespace Ptl.Device {
             // Index one past the word's last light, excluding Offset; with word length 3, index 2
             // gives 9, so lights 6..8 (plus Offset) are written.
             var index = (lightIndex + 1) * wordLength;
-            // Words that extend past MaxLightsCount are silently ignored, with nothing queued.
-            if (index > MaxLightsCount) {
+            // Words that, with Offset, extend past MaxLightsCount are silently ignored, with nothing
+            // queued.
+            if (index + Offset > MaxLightsCount) {
                 return;
             }
 
@@ -268,8 +269,6 @@ namespace Ptl.Device {
             }
 
             for (int i = 0; i < wordLength; i++) {
-                // Offset is not included in the range check above, so a nonzero Offset can push
-                // the index past the list and throw.
                 lightModes[index + Offset - (i + 1)] = lightMode;
             }
             {

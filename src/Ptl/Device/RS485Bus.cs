@@ -169,8 +169,9 @@ namespace Ptl.Device
         /// </summary>
         public void StartommandQueueExecutor()
         {
-            // Throws NullReferenceException if called before StartUnicastCommandQueue, since the
-            // client field is still null.
+            // Does nothing before StartUnicastCommandQueue or after the queue was stopped for good.
+            if (this.unicastCommandQueueExecutor == null)
+                return;
             this.AttachUnicastDevicesEvents();
 
             if (this.unicastCommandQueueExecutor != null)

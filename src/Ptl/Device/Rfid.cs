@@ -282,11 +282,11 @@ namespace Ptl.Device
         }
         internal void OnReaded(RfidReadEventargs e)
         {
-            // The field is read twice without a local copy, unlike PtlTHS, and handler exceptions
-            // are not caught.
-            if (_readed != null)
+            // Handler exceptions are not caught.
+            EventHandler<RfidReadEventargs> handler = _readed;
+            if (handler != null)
             {
-                _readed(this, e);
+                handler(this, e);
             }
         }
         public event EventHandler<ReadHRDLengthArgs> ReadHRDLengthFinish

@@ -136,9 +136,10 @@ namespace Ptl.Device
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            // Called even when disposing is false. It calls the derived class's override, so that
-            // override must cope with partially released state.
-            this.StopUnicastCommandQueue();
+            // Called even when disposing is false. It calls the derived class's override, which
+            // reaches the buses, so a second Dispose, after the buses are gone, skips it.
+            if (this.buses != null)
+                this.StopUnicastCommandQueue();
 
             if (disposing)
             {

@@ -155,7 +155,11 @@ namespace Ptl.Device
                         {
                             // Needs StartUnicastCommandQueue to have filled _clients. Until then
                             // the lookup throws, which is logged and retried on the next interval.
-                            ModbusClient unicastClient = this._clients[bus];
+                            ModbusClient unicastClient;
+                            lock (this._clients)
+                            {
+                                unicastClient = this._clients[bus];
+                            }
                             SerialPortSettingsProtocol protocol = new SerialPortSettingsProtocol();
                             unicastClient.Execute<SerialPortSettings>(protocol);
                         }
@@ -335,7 +339,10 @@ namespace Ptl.Device
                 bus.StartUnicastCommandQueue(unicastClient, base.ThrottleSleepMilliseconds);
                 // Dictionary.Add throws for a bus already present, so StopUnicastCommandQueue must
                 // run before starting again.
-                this._clients.Add(bus, unicastClient);
+                lock (this._clients)
+                {
+                    this._clients.Add(bus, unicastClient);
+                }
             }
             Logger.Instance.Write(this.ToString(), string.Format(CultureInfo.CurrentCulture, Resources.XGateStartFormat, new object[]
             {
@@ -356,7 +363,10 @@ namespace Ptl.Device
             {
                 client.Dispose();
             }
-            this._clients.Clear();
+            lock (this._clients)
+            {
+                this._clients.Clear();
+            }
             Logger.Instance.Write(this.ToString(), string.Format(CultureInfo.CurrentCulture, Resources.XGateStopFormat, new object[]
             {
                 this._ipEndPoint
@@ -539,7 +549,8 @@ namespace Ptl.Device
         protected override void Dispose(bool disposing)
         {
             // Managed fields are nulled only when disposing. The clients below are disposed on the
-            // finalizer path too.
+            // finalizer path too. The heartbeat thread is stopped first, as it uses them.
+            this.EnableHeartBeat = false;
             base.Dispose(disposing);
             if (disposing)
             {
@@ -991,7 +1002,8 @@ namespace Ptl.Device
             // Reading the name here creates the unicast client on first use, before the loop
             // starts.
             string name = this.XGateUnicastCommunicationClient.Name;
-            while (!this._quit)
+            // A thread left behind by a stop that did not wait ends once another has taken its place.
+            while (!this._quit && this._xgateCommandQueueThread == Thread.CurrentThread)
             {
                 // This outer lock is held through the whole dispatch, network call included, so
                 // Refresh cannot insert its batch while a command is in flight. The inner lock
