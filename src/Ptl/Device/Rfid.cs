@@ -318,9 +318,10 @@ namespace Ptl.Device
         }
         internal void OnReadHRDLengthFinish(ReadHRDLengthArgs e)
         {
-            if (_readHRDLengthFinish != null)
+            EventHandler<ReadHRDLengthArgs> handler = _readHRDLengthFinish;
+            if (handler != null)
             {
-                _readHRDLengthFinish(this, e);
+                handler(this, e);
             }
         }
         /// <summary>
