@@ -170,12 +170,11 @@ namespace Ptl.Device
         public void StartommandQueueExecutor()
         {
             // Does nothing before StartUnicastCommandQueue or after the queue was stopped for good.
-            if (this.unicastCommandQueueExecutor == null)
-                return;
-            this.AttachUnicastDevicesEvents();
-
             if (this.unicastCommandQueueExecutor != null)
+            {
+                this.AttachUnicastDevicesEvents();
                 this.unicastCommandQueueExecutor.Start();
+            }
         }
 
         /// <summary>

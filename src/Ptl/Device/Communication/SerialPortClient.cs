@@ -473,7 +473,7 @@ namespace Ptl.Device.Communication
           else if (readLength < 3)
           {
             // Too short to hold a CRC.
-            Logger.Instance.Write(logSourceName, string.Format(CultureInfo.CurrentCulture, Resources.CrcNotTheSameFormat, BitConverter.ToString(readBuffer, 0, readLength), string.Empty), LogLevel.Warning);
+            Logger.Instance.Write(logSourceName, Resources.CrcNotTheSameFormat, LogLevel.Warning);
           }
           else
           {

@@ -454,12 +454,7 @@ namespace Ptl.Device.Communication
                     else if (totalReceive < 3)
                     {
                         // Too short to hold a CRC.
-                        Logger.Instance.Write(logName,
-                            string.Format(CultureInfo.CurrentCulture,
-                            Resources.CrcNotTheSameFormat,
-                            BitConverter.ToString(rawResponseData, 0, totalReceive),
-                            string.Empty),
-                            LogLevel.Warning);
+                        Logger.Instance.Write(logName, Resources.CrcNotTheSameFormat, LogLevel.Warning);
                     }
                     else
                     {
