@@ -1,5 +1,5 @@
 using System;
-using qNlvucw80Won9IlXT9;
+using ByteOutputProtocols;
 using Ptl.Device;
 using Ptl.Device.Communication.Protocol.Unicast;
 using Commands;

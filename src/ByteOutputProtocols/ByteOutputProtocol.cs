@@ -1,4 +1,4 @@
-namespace qNlvucw80Won9IlXT9
+namespace ByteOutputProtocols
 {
     internal class ByteOutputProtocol : Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol<byte[]>
     {
