@@ -14,7 +14,7 @@ namespace Ptl.Device
 	using SendCommands;
 	using SetLightMode;
 	using WriteLightModes;
-	using s7L4evosaZ5wOSCRovN;
+	using ReadStatusCommands;
 
 	/// <summary>
 	/// <c>PtlEleLock</c> 类定义了电子锁类型设备<c>PtlDevice</c>。
