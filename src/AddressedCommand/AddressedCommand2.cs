@@ -27,14 +27,11 @@ namespace AddressedCommand
             // The cast sits outside the try block, so a wrong device type throws instead of being
             // returned in the result.
             var ptlEleLock = (PtlEleLock)device;
-            string clientName = String.Concat(client.Name, " ", device.Address);
             var stats = new CommunicationStatistics();
-            DateTime start = DateTime.Now;
-            DateTime stop = DateTime.Now;
             var timer = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                var start1 = DateTime.Now;
+                var start = DateTime.Now;
                 timer.Reset();
                 timer.Start();
                 var protocol = new AddressProtocol();
@@ -42,18 +39,17 @@ namespace AddressedCommand
                 // current address.
                 protocol.Address = Address;
                 client.Execute(ptlEleLock.Address, protocol);
-                var stop1 = DateTime.Now;
+                var stop = DateTime.Now;
                 timer.Stop();
                 TimeSpan timeSpent = timer.Elapsed;
                 stats.Add(true, timeSpent);
                 ptlEleLock.CommunicationStatistics.Add(true, timeSpent);
-                ptlEleLock.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client,protocol,start1,stop1));
+                ptlEleLock.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client,protocol,start,stop));
                 result.SetSuccess(true);
                 device.InError = false;
             }
             catch (Exception ex)
             {
-                stop = DateTime.Now;
                 timer.Stop();
                 // Connection failures skip the statistics and error event but are still put in
                 // result.Error.

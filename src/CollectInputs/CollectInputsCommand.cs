@@ -25,14 +25,11 @@ namespace CollectInputs
             ExecutionResult result = new ExecutionResult();
             // The cast to MTC throws outside the try block for any other device type.
             var mtc = (MTC)device;
-            string clientName = String.Concat(client.Name, " ", device.Address);
             var stats = new CommunicationStatistics();
-            DateTime start = DateTime.Now;
-            DateTime stop = DateTime.Now;
             var timer = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                var start1 = DateTime.Now;
+                var start = DateTime.Now;
                 timer.Reset();
                 timer.Start();
                 var protocol = new MtcInputStatusProtocol();
@@ -41,18 +38,17 @@ namespace CollectInputs
                 // included in the recorded duration; an exception from a handler is reported as a
                 // failed exchange.
                 mtc.RaiseInputCollect(args);
-                var stop1 = DateTime.Now;
+                var stop = DateTime.Now;
                 timer.Stop();
                 TimeSpan timeSpent = timer.Elapsed;
                 stats.Add(true, timeSpent);
                 mtc.CommunicationStatistics.Add(true, timeSpent);
-                mtc.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, start1, stop1));
+                mtc.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, start, stop));
                 result.SetSuccess(true);
                 device.InError = false;
             }
             catch (Exception ex)
             {
-                stop = DateTime.Now;
                 timer.Stop();
                 // Connect failures are left out of the statistics and raise no error event, but
                 // they are still returned in result.Error.

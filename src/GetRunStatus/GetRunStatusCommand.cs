@@ -27,14 +27,11 @@ namespace GetRunStatus
             // The cast to MTC is done before the try block, so a wrong device type throws to the
             // caller.
             var mtc = (MTC)device;
-            string clientName = String.Concat(client.Name, " ", device.Address);
             var stats = new CommunicationStatistics();
-            DateTime start = DateTime.Now;
-            DateTime stop = DateTime.Now;
             var timer = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                var start1 = DateTime.Now;
+                var start = DateTime.Now;
                 timer.Reset();
                 timer.Start();
                 var protocol = new MtcStatusProtocol();
@@ -44,18 +41,17 @@ namespace GetRunStatus
                 protocol.SetFourthStatus(FourthStatus);
                 // The typed reply is not used; this call succeeds unless Execute throws.
                 client.Execute<MTCGetRunStatusResult>(mtc.Address, protocol);
-                var stop1 = DateTime.Now;
+                var stop = DateTime.Now;
                 timer.Stop();
                 TimeSpan timeSpent = timer.Elapsed;
                 stats.Add(true, timeSpent);
                 mtc.CommunicationStatistics.Add(true, timeSpent);
-                mtc.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client,protocol,start1,stop1));
+                mtc.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client,protocol,start,stop));
                 result.SetSuccess(true);
                 device.InError = false;
             }
             catch (Exception ex)
             {
-                stop = DateTime.Now;
                 timer.Stop();
                 // Connect failures are excluded from the statistics and error event but still
                 // stored in result.Error.

@@ -23,7 +23,6 @@ namespace NfcCommands
             // A device that is not a PtlNFC throws here, outside the try block, so the exception
             // goes straight to the caller.
             PtlNFC unicastDevice = (PtlNFC)device;
-            string str = string.Concat(communicationClient.Name, "-", device.Address.ToString());
             CommunicationStatistics cOperationStatistics = new CommunicationStatistics();
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
@@ -38,7 +37,7 @@ namespace NfcCommands
 
                 HexIdProtocol cmd = new HexIdProtocol();
                 PtlNFCEventArgs nfc = new PtlNFCEventArgs(
-                    communicationClient.Execute<String>(device.Address, (Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol<String>)cmd));
+                    communicationClient.Execute<String>(device.Address, cmd));
 
                 // The tag id string from the device goes to the read event without being checked.
                 // The event is raised while the stopwatch is still running.

@@ -22,7 +22,6 @@ namespace ReadLineCommands
 
             ExecutionResult operationStatus = new ExecutionResult();
             PtlEleLock unicastDevice = (PtlEleLock)device;
-            string str = string.Concat(communicationClient.Name, "-", device.Address.ToString());
             CommunicationStatistics cOperationStatistics = new CommunicationStatistics();
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
@@ -37,7 +36,7 @@ namespace ReadLineCommands
                 BinaryByteProtocol cs =
                     new BinaryByteProtocol();
                 String status =
-                    communicationClient.Execute<string>(device.Address, (Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol<string>)cs);
+                    communicationClient.Execute<string>(device.Address, cs);
 
                 int length = (int)unicastDevice.MinorType;
                 // Same trimming as the other lock reads: an eight-character reply keeps its last

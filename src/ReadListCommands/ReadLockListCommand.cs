@@ -26,7 +26,6 @@ namespace ReadListCommands
 
             ExecutionResult operationStatus = new ExecutionResult();
             PtlEleLock unicastDevice = (PtlEleLock)device;
-            string str = string.Concat(communicationClient.Name, "-", device.Address.ToString());
             CommunicationStatistics cOperationStatistics = new CommunicationStatistics();
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
@@ -42,7 +41,7 @@ namespace ReadListCommands
                     new BinaryListProtocol();
 
                 List<String> status =
-                    communicationClient.Execute<List<string>>(device.Address, (Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol<List<string>>)cs);
+                    communicationClient.Execute<List<string>>(device.Address, cs);
 
                 EleLockEventArgs het = new EleLockEventArgs();
                 int length = (int)unicastDevice.MinorType;

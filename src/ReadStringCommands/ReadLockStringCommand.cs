@@ -25,7 +25,6 @@ namespace ReadStringCommands
 
             ExecutionResult operationStatus = new ExecutionResult();
             PtlEleLock unicastDevice = (PtlEleLock)device;
-            string str = string.Concat(communicationClient.Name, "-", device.Address.ToString());
             CommunicationStatistics cOperationStatistics = new CommunicationStatistics();
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
@@ -43,7 +42,7 @@ namespace ReadStringCommands
                 BinaryStringProtocol cs =
                     new BinaryStringProtocol();
                 String status =
-                    communicationClient.Execute<string>(device.Address, (Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol<string>)cs);
+                    communicationClient.Execute<string>(device.Address, cs);
 
                 int length = (int)unicastDevice.MinorType;
                 // Keeps the rightmost MinorType characters of the reply, on the assumption the

@@ -22,7 +22,6 @@ namespace RfidLengthCommands
             // A device that is not an Rfid throws here, outside the try block, so the exception
             // goes straight to the caller.
             Rfid unicastDevice = (Rfid)device;
-            string str = string.Concat(communicationClient.Name, "-", device.Address.ToString());
             CommunicationStatistics cOperationStatistics = new CommunicationStatistics();
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
@@ -36,7 +35,7 @@ namespace RfidLengthCommands
 
                 ByteResultProtocol cb = new ByteResultProtocol();
                 byte length =
-                    communicationClient.Execute<byte>(device.Address, (Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol<byte>)cb);
+                    communicationClient.Execute<byte>(device.Address, cb);
 
 
                 // The length event is raised while the stopwatch is still running, so handler time

@@ -76,7 +76,6 @@ namespace RfidReadCommands
 
             ExecutionResult operationStatus = new ExecutionResult();
             Rfid unicastDevice = (Rfid)device;
-            string str = string.Concat(communicationClient.Name, "-", device.Address.ToString());
             CommunicationStatistics cOperationStatistics = new CommunicationStatistics();
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
@@ -93,7 +92,7 @@ namespace RfidReadCommands
                 cs.Count = this.BlockCount;
                 cs.TagType = this.TagType;
                 ProtocolResponse status =
-                    communicationClient.Execute<ProtocolResponse>(device.Address, (Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol<ProtocolResponse>)cs);
+                    communicationClient.Execute<ProtocolResponse>(device.Address, cs);
 
                 end = DateTime.Now;
                 sw.Stop();

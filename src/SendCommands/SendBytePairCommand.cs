@@ -41,7 +41,6 @@ namespace SendCommands
             // A device that is not a PtlEleLock throws InvalidCastException here, before the try
             // block, so the caller gets that exception directly and not through the result.
             PtlEleLock unicastDevice = (PtlEleLock)device;
-            string str = string.Concat(communicationClient.Name, "-", device.Address.ToString());
             CommunicationStatistics cOperationStatistics = new CommunicationStatistics();
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
@@ -63,7 +62,7 @@ namespace SendCommands
                 cs.SetFirstValue(this.FirstValue);
                 cs.SetSecondValue(this.SecondValue);
 
-                communicationClient.Execute(device.Address, (Ptl.Device.Communication.Protocol.Unicast.IUnicastProtocol)cs);
+                communicationClient.Execute(device.Address, cs);
 
                 end = DateTime.Now;
                 sw.Stop();

@@ -35,14 +35,11 @@ namespace SendText
             // The cast throws InvalidCastException if the device is not a Ptl900U; that happens
             // before the try block, so it reaches the caller rather than the result.
             var ptl900U = (Ptl900U)device;
-            string clientName = String.Concat(client.Name, " ", device.Address);
             var stats = new CommunicationStatistics();
-            DateTime start = DateTime.Now;
-            DateTime stop = DateTime.Now;
             var timer = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                var start1 = DateTime.Now;
+                var start = DateTime.Now;
                 // Reset and Start restart the stopwatch here, so the measured time covers only the
                 // protocol exchange.
                 timer.Reset();
@@ -51,19 +48,18 @@ namespace SendText
                 protocol.SetText(_text);
                 
                 client.Execute(ptl900U.Address, protocol);
-                var stop1 = DateTime.Now;
+                var stop = DateTime.Now;
                 timer.Stop();
                 TimeSpan timeSpent = timer.Elapsed;
                 stats.Add(true, timeSpent);
                 ptl900U.CommunicationStatistics.Add(true, timeSpent);
-                ptl900U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, start1, stop1));
+                ptl900U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, start, stop));
                 result.SetSuccess(true);
                 // A successful exchange clears the device's error flag.
                 device.InError = false;
             }
             catch (Exception ex)
             {
-                stop = DateTime.Now;
                 timer.Stop();
                 // A connect failure is not counted as a failed exchange and raises no device error
                 // event, but it is still stored in the result.

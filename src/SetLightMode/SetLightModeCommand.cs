@@ -26,15 +26,12 @@ namespace SetLightMode
             ExecutionResult result = new ExecutionResult();
             // The device must be a PtlEleLock; the cast fails before the try block, so that error
             // propagates to the caller.
-            var ptl900U = (PtlEleLock)device;
-            string clientName = String.Concat(client.Name, " ", device.Address);
+            var ptlEleLock = (PtlEleLock)device;
             var stats = new CommunicationStatistics();
-            DateTime start = DateTime.Now;
-            DateTime stop = DateTime.Now;
             var timer = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                var start1 = DateTime.Now;
+                var start = DateTime.Now;
                 timer.Reset();
                 timer.Start();
                 var protocol = new LightModeProtocol();
@@ -42,19 +39,18 @@ namespace SetLightMode
                 // address used to route the message.
                 protocol.Address = Address;
                 protocol.SetLightMode(LightMode);
-                client.Execute(ptl900U.Address, protocol);
-                var stop1 = DateTime.Now;
+                client.Execute(ptlEleLock.Address, protocol);
+                var stop = DateTime.Now;
                 timer.Stop();
                 TimeSpan timeSpent = timer.Elapsed;
                 stats.Add(true, timeSpent);
-                ptl900U.CommunicationStatistics.Add(true, timeSpent);
-                ptl900U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, start1, stop1));
+                ptlEleLock.CommunicationStatistics.Add(true, timeSpent);
+                ptlEleLock.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, start, stop));
                 result.SetSuccess(true);
                 device.InError = false;
             }
             catch (Exception ex)
             {
-                stop = DateTime.Now;
                 timer.Stop();
                 // Connect failures are excluded from the statistics and error events but still
                 // recorded in result.Error.
@@ -62,8 +58,8 @@ namespace SetLightMode
                 {
                     TimeSpan timeSpent = timer.Elapsed;
                     stats.Add(false, timeSpent);
-                    ptl900U.CommunicationStatistics.Add(false, timeSpent);
-                    ptl900U.RaiseError(new PtlDeviceErrorEventArgs(client, ex));
+                    ptlEleLock.CommunicationStatistics.Add(false, timeSpent);
+                    ptlEleLock.RaiseError(new PtlDeviceErrorEventArgs(client, ex));
                 }
                 result.Error = ex;
             }

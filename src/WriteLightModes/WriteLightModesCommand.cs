@@ -28,14 +28,11 @@ namespace WriteLightModes
             ExecutionResult result = new ExecutionResult();
             // The cast throws before the try block if the device is of another type.
             var ptlEleLock = (PtlEleLock)device;
-            string clientName = String.Concat(client.Name, " ", device.Address);
             var stats = new CommunicationStatistics();
-            DateTime start = DateTime.Now;
-            DateTime stop = DateTime.Now;
             var timer = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                var start1 = DateTime.Now;
+                var start = DateTime.Now;
                 timer.Reset();
                 timer.Start();
                 var protocol = new LightModeListProtocol();
@@ -44,18 +41,17 @@ namespace WriteLightModes
                 // what is sent.
                 protocol.SetLightModes(LightModes);
                 client.Execute(ptlEleLock.Address, protocol);
-                var stop1 = DateTime.Now;
+                var stop = DateTime.Now;
                 timer.Stop();
                 TimeSpan timeSpent = timer.Elapsed;
                 stats.Add(true, timeSpent);
                 ptlEleLock.CommunicationStatistics.Add(true, timeSpent);
-                ptlEleLock.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client,protocol,start1,stop1));
+                ptlEleLock.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client,protocol,start,stop));
                 result.SetSuccess(true);
                 device.InError = false;
             }
             catch (Exception ex)
             {
-                stop = DateTime.Now;
                 timer.Stop();
                 // Connect failures are not counted in the statistics and raise no error event.
                 if (!(ex is CommunicationClientConnectException))
