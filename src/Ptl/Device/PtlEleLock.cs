@@ -100,7 +100,7 @@ namespace Ptl.Device
 		/// <param name="address">地址</param>
 		public void Open(byte address)
 		{
-			AddressedCommand2 task = new AddressedCommand2();
+			WriteAddressCommand task = new WriteAddressCommand();
 			task.Address = address;
 			// Every request method drops a queued heartbeat before adding its own command, then
 			// appends under the same lock that ProcessCommands uses. That keeps requests in FIFO

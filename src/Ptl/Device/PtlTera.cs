@@ -6,7 +6,7 @@ using Ptl.Device.Communication.Command;
 using Commands;
 using Execution;
 using LogLightModes;
-using ClearCommands2;
+using ClearTeraCommands;
 using Sources;
 
 namespace Ptl.Device

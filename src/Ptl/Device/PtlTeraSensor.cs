@@ -4,7 +4,7 @@ namespace Ptl.Device {
     using System.Collections.ObjectModel;
     using Ptl.Device.Communication;
     using Ptl.Device.Communication.Command;
-    using ClearCommands2;
+    using ClearTeraCommands;
     using Commands;
     using EventDispatch;
     using Execution;

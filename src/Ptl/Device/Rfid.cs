@@ -2,7 +2,7 @@ using Commands;
 using Execution;
 using Ptl.Device.Communication;
 using RfidCommands;
-using RfidCommands2;
+using RfidModeCommands;
 using RfidLengthCommands;
 using RfidReadCommands;
 using System;

@@ -7,7 +7,7 @@ using Ptl.Device.Properties;
 using Sources;
 using UnicastCommands;
 
-namespace ClearCommands2
+namespace ClearTeraCommands
 {
     /// <summary>
     /// Tera temizleme protokolü.

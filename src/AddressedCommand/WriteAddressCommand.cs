@@ -11,7 +11,7 @@ namespace AddressedCommand
     /// Writes a new address to a PtlEleLock unit.
     /// </summary>
     [Serializable]
-    class AddressedCommand2 : PtlCommand
+    class WriteAddressCommand : PtlCommand
     {
         internal override ExecutionResult Execute(PtlDevice device, ICommunicationClient client)
         {

@@ -6,7 +6,7 @@ using Ptl.Device.Communication;
 using Ptl.Device.Communication.Protocol.Unicast;
 
 
-namespace RfidCommands2
+namespace RfidModeCommands
 {
     /// <summary>
     /// Classe contenente le istruzioni relative al protocollo di impostazione della modalità, per i dispositivi PTL.
