@@ -76,15 +76,15 @@ namespace Display600UProtocols
             byte[] buffer;
             if (this.DeviceType == Ptl600UType.Surface)
             {
-                int num = 0;
+                int textLength = 0;
                 // Each of the three strings is counted with its zero terminator. The extra 1 after
-                // them is the picture byte. Example: titles of 3, 0 and 5 bytes give num = 4 + 1 +
+                // them is the picture byte. Example: titles of 3, 0 and 5 bytes give textLength = 4 + 1 +
                 // 6 + 1 = 12.
-                num += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.Title) + 1;
-                num += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.SubTitle) + 1;
-                num += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.Description) + 1;
-                num++;
-                buffer = new byte[9 + num];
+                textLength += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.Title) + 1;
+                textLength += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.SubTitle) + 1;
+                textLength += Ptl600U.SurfaceTextEncoding.GetByteCount(this.Content.Description) + 1;
+                textLength++;
+                buffer = new byte[9 + textLength];
                 buffer[0] = 0x10;
                 buffer[1] = 0;
                 buffer[2] = (byte) this.Content.Background;
@@ -96,27 +96,27 @@ namespace Display600UProtocols
                 buffer[6] = 0x10;
                 buffer[7] = this.LightMode.ToByte();
                 buffer[8] = (byte) this.SoundMode;
-                int num2 = 9;
-                byte[] bytes = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.Title);
-                byte[] buffer3 = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.SubTitle);
-                byte[] buffer4 = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.Description);
-                byte num3 = (byte) this.Content.Picture;
-                foreach (byte num4 in bytes)
+                int index = 9;
+                byte[] titleBytes = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.Title);
+                byte[] subTitleBytes = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.SubTitle);
+                byte[] descriptionBytes = Ptl600U.SurfaceTextEncoding.GetBytes(this.Content.Description);
+                byte picture = (byte) this.Content.Picture;
+                foreach (byte b in titleBytes)
                 {
-                    buffer[num2++] = num4;
+                    buffer[index++] = b;
                 }
-                buffer[num2++] = 0;
-                foreach (byte num5 in buffer3)
+                buffer[index++] = 0;
+                foreach (byte b in subTitleBytes)
                 {
-                    buffer[num2++] = num5;
+                    buffer[index++] = b;
                 }
-                buffer[num2++] = 0;
-                foreach (byte num6 in buffer4)
+                buffer[index++] = 0;
+                foreach (byte b in descriptionBytes)
                 {
-                    buffer[num2++] = num6;
+                    buffer[index++] = b;
                 }
-                buffer[num2++] = 0;
-                buffer[num2++] = num3;
+                buffer[index++] = 0;
+                buffer[index++] = picture;
             }
             else
             {
