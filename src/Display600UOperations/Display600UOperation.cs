@@ -141,9 +141,9 @@ namespace Display600UOperations
 
 					endTime = DateTime.Now;
 					stopwatch.Stop();
-					TimeSpan elapsed2 = stopwatch.Elapsed;
-					communicationStatistics.Add(true, elapsed2);
-					ptl600U.CommunicationStatistics.Add(true, elapsed2);
+					TimeSpan elapsed = stopwatch.Elapsed;
+					communicationStatistics.Add(true, elapsed);
+					ptl600U.CommunicationStatistics.Add(true, elapsed);
 					ptl600U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, stateAckProtocol, startTime, endTime));
 					if (collected)
 					{
@@ -152,8 +152,8 @@ namespace Display600UOperations
 						clearPending = true;
 						ptl600U.RaisePressedEvent();
 
-						string message2 = Resources.Collect600USuccessfulResult;
-						Logger.Instance.Write(logSource, message2, LogLevel.Information);
+						string message = Resources.Collect600USuccessfulResult;
+						Logger.Instance.Write(logSource, message, LogLevel.Information);
 					}
 				}
 
@@ -169,19 +169,19 @@ namespace Display600UOperations
 
 					endTime = DateTime.Now;
 					stopwatch.Stop();
-					TimeSpan elapsed3 = stopwatch.Elapsed;
-					communicationStatistics.Add(true, elapsed3);
-					ptl600U.CommunicationStatistics.Add(true, elapsed3);
+					TimeSpan elapsed = stopwatch.Elapsed;
+					communicationStatistics.Add(true, elapsed);
+					ptl600U.CommunicationStatistics.Add(true, elapsed);
 
 					ptl600U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, clearModeProtocol, startTime, endTime));
 
 					clearPending = false;
 
-					string message3 = string.Format(CultureInfo.CurrentCulture, Resources.Clear600USuccessfulResultFormat, new object[]
+					string message = string.Format(CultureInfo.CurrentCulture, Resources.Clear600USuccessfulResultFormat, new object[]
 					{
 						clearModeProtocol.Mode
 					});
-					Logger.Instance.Write(logSource, message3, LogLevel.Information);
+					Logger.Instance.Write(logSource, message, LogLevel.Information);
 				}
 
 				if (displayed)
@@ -205,9 +205,9 @@ namespace Display600UOperations
 				// result error.
 				if (!(ex is CommunicationClientConnectException))
 				{
-					TimeSpan elapsed4 = stopwatch.Elapsed;
-					communicationStatistics.Add(false, elapsed4);
-					ptl600U.CommunicationStatistics.Add(false, elapsed4);
+					TimeSpan elapsed = stopwatch.Elapsed;
+					communicationStatistics.Add(false, elapsed);
+					ptl600U.CommunicationStatistics.Add(false, elapsed);
 					ptl600U.RaiseError(new PtlDeviceErrorEventArgs(client, ex));
 				}
 

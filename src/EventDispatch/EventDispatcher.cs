@@ -35,8 +35,8 @@ namespace EventDispatch
         public void RaiseEvent(EventHandler handler, object sender, EventArgs args)
         {
             EventInvocation invocation = new EventInvocation();
-            invocation.handler2 = handler;
-            invocation.sender2 = sender;
+            invocation.handler = handler;
+            invocation.sender = sender;
             invocation.args = args;
             EventAction action = new EventAction(invocation.InvokeHandler);
             this.Dispatch(action);
@@ -140,8 +140,8 @@ namespace EventDispatch
 
         sealed class EventInvocation
         {
-            public EventHandler handler2;
-            public object sender2;
+            public EventHandler handler;
+            public object sender;
             public EventArgs args;
 
             /// <summary>
@@ -152,12 +152,12 @@ namespace EventDispatch
             {
                 try
                 {
-                    if (this.handler2 != null)
-                        this.handler2(this.sender2, this.args);
+                    if (this.handler != null)
+                        this.handler(this.sender, this.args);
                 }
                 catch (Exception exception)
                 {
-                    EventSubscriber.ReportUnhandled(new UnhandledEventExceptionEventArgs(this.sender2, this.args, exception));
+                    EventSubscriber.ReportUnhandled(new UnhandledEventExceptionEventArgs(this.sender, this.args, exception));
                 }
             }
         }

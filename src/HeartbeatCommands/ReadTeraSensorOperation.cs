@@ -80,13 +80,13 @@ namespace HeartbeatCommands
 								// Any nonzero value other than 1 is reported as OneToZero.
 								if (currentValue == 1)
 								{
-									PtlTeraSensorStatusEventArgs e2 = new PtlTeraSensorStatusEventArgs(k, PtlTeraSensorStatus.ZeroToOne);
-									ptlTeraSensor.RaiseStatusChanged(e2);
+									PtlTeraSensorStatusEventArgs e = new PtlTeraSensorStatusEventArgs(k, PtlTeraSensorStatus.ZeroToOne);
+									ptlTeraSensor.RaiseStatusChanged(e);
 								}
 								else
 								{
-									PtlTeraSensorStatusEventArgs e3 = new PtlTeraSensorStatusEventArgs(k, PtlTeraSensorStatus.OneToZero);
-									ptlTeraSensor.RaiseStatusChanged(e3);
+									PtlTeraSensorStatusEventArgs e = new PtlTeraSensorStatusEventArgs(k, PtlTeraSensorStatus.OneToZero);
+									ptlTeraSensor.RaiseStatusChanged(e);
 								}
 							}
 						}
@@ -105,9 +105,9 @@ namespace HeartbeatCommands
 				stopwatch.Stop();
 				if (!(ex is CommunicationClientConnectException))
 				{
-					TimeSpan elapsed2 = stopwatch.Elapsed;
-					communicationStatistics.Add(false, elapsed2);
-					ptlTeraSensor.CommunicationStatistics.Add(false, elapsed2);
+					TimeSpan elapsed = stopwatch.Elapsed;
+					communicationStatistics.Add(false, elapsed);
+					ptlTeraSensor.CommunicationStatistics.Add(false, elapsed);
 					ptlTeraSensor.RaiseError(new PtlDeviceErrorEventArgs(client, ex));
 				}
 				result.Error = ex;

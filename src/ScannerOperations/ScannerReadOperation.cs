@@ -113,17 +113,17 @@ namespace ScannerOperations
 
 					endTime = DateTime.Now;
 					stopwatch.Stop();
-					TimeSpan elapsed2 = stopwatch.Elapsed;
+					TimeSpan elapsed = stopwatch.Elapsed;
 
-					communicationStatistics.Add(true, elapsed2);
-					scanner.Owner.CommunicationStatistics.Add(true, elapsed2);
+					communicationStatistics.Add(true, elapsed);
+					scanner.Owner.CommunicationStatistics.Add(true, elapsed);
 
 					scanner.Owner.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, settingProtocol, startTime, endTime));
 
 					clearPending = false;
 
-					string message2 = Resources.ClearScannerSuccessfulResult;
-					Logger.Instance.Write(logSource, message2, LogLevel.Information);
+					string message = Resources.ClearScannerSuccessfulResult;
+					Logger.Instance.Write(logSource, message, LogLevel.Information);
 				}
 
 				// Success needs both a barcode and a completed clear; an empty read leaves the
@@ -143,10 +143,10 @@ namespace ScannerOperations
 				// are still returned in the result.
 				if (!(ex is CommunicationClientConnectException))
 				{
-					TimeSpan elapsed3 = stopwatch.Elapsed;
+					TimeSpan elapsed = stopwatch.Elapsed;
 
-					communicationStatistics.Add(false, elapsed3);
-					scanner.Owner.CommunicationStatistics.Add(false, elapsed3);
+					communicationStatistics.Add(false, elapsed);
+					scanner.Owner.CommunicationStatistics.Add(false, elapsed);
 
 					scanner.Owner.RaiseError(new PtlDeviceErrorEventArgs(client, ex));
 				}
