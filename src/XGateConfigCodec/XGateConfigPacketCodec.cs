@@ -205,11 +205,11 @@ namespace XGateConfigCodec
                 p.Substring(10, 2));
         }
 
-        private static string FormatIP(string ip1)
+        private static string FormatIP(string ip)
         {
             return
-                string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}.{3}", Convert.ToInt32(ip1.Substring(0, 3), CultureInfo.InvariantCulture), Convert.ToInt32(ip1.Substring(3, 3), CultureInfo.InvariantCulture),
-                              Convert.ToInt32(ip1.Substring(6, 3), CultureInfo.InvariantCulture), Convert.ToInt32(ip1.Substring(9, 3), CultureInfo.InvariantCulture));
+                string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}.{3}", Convert.ToInt32(ip.Substring(0, 3), CultureInfo.InvariantCulture), Convert.ToInt32(ip.Substring(3, 3), CultureInfo.InvariantCulture),
+                              Convert.ToInt32(ip.Substring(6, 3), CultureInfo.InvariantCulture), Convert.ToInt32(ip.Substring(9, 3), CultureInfo.InvariantCulture));
         }
 
         private static bool ConvertExistPassword(string p)

@@ -119,8 +119,8 @@ namespace Ptl.Device.Communication
         {
             get
             {
-                // 0x1f6 is 502, the standard Modbus TCP port, so the name leaves it out.
-                if (this.ipEndPoint.Port == 0x1f6)
+                // The standard Modbus TCP port is left out of the name.
+                if (this.ipEndPoint.Port == XGate.DefaultIPEndPointPort)
                 {
                     return string.Format(CultureInfo.InvariantCulture, "[{0},{1}]", this.ipEndPoint.Address, (RS485BusName)this.busIndex);
                 }
@@ -361,7 +361,7 @@ namespace Ptl.Device.Communication
             }
 
             // XGate protocols are always addressed to device 249 and expect a reply.
-            DoExecute(249, protocol, true);
+            DoExecute(SpecialAddress.XGateProtocolAddress, protocol, true);
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace Ptl.Device.Communication
                 throw new ArgumentNullException("protocol");
             }
 
-            byte[] receiveData = DoExecute(249, protocol, true);
+            byte[] receiveData = DoExecute(SpecialAddress.XGateProtocolAddress, protocol, true);
             return protocol.FromReceivedData(receiveData);
         }
 
@@ -587,13 +587,13 @@ namespace Ptl.Device.Communication
                 }
                 catch (Exception)
                 {
-                    string reTag01 = this.Name + "->Exception";
+                    string exceptionLogSource = this.Name + "->Exception";
 
                     if (!sendBeyond)
                     {
                         if (defaultLogger != null)
                         {
-                            defaultLogger.Write(reTag01, string.Format("{0}  发送->{1}", "发送和读取数据", BitConverter.ToString(requestData)), LogLevel.Error);
+                            defaultLogger.Write(exceptionLogSource, string.Format("{0}  发送->{1}", "发送和读取数据", BitConverter.ToString(requestData)), LogLevel.Error);
                         }
                         this.Close();
                         Thread.Sleep(100);
@@ -603,7 +603,7 @@ namespace Ptl.Device.Communication
                     {
                         if (defaultLogger != null)
                         {
-                            defaultLogger.Write(reTag01, string.Format("{0}  发送->{1}  读取头->{2}", "发送和读取数据", BitConverter.ToString(requestData), BitConverter.ToString(receiveHead)), LogLevel.Error);
+                            defaultLogger.Write(exceptionLogSource, string.Format("{0}  发送->{1}  读取头->{2}", "发送和读取数据", BitConverter.ToString(requestData), BitConverter.ToString(receiveHead)), LogLevel.Error);
                         }
                         this.Close();
                         // With heartbeat on, the wait before reconnecting is 5000 ms instead of
@@ -624,7 +624,7 @@ namespace Ptl.Device.Communication
                             byte[] originalRequestData = requestData;
                             try
                             {
-                                address = 249;
+                                address = SpecialAddress.XGateProtocolAddress;
                                 protocol = new XGateSerialPortProtocols.SerialPortSettingsProtocol();
                                 transactionId = this.transactionIdCreator.Next();
                                 requestData = protocol.ToSendData();
@@ -637,7 +637,7 @@ namespace Ptl.Device.Communication
                                 {
                                     if (defaultLogger != null)
                                     {
-                                        defaultLogger.Write(reTag01, string.Format("{0}  发送->{1}  读取头->{2}", "发送和读取数据", BitConverter.ToString(requestData), BitConverter.ToString(receiveHead)), LogLevel.Error);
+                                        defaultLogger.Write(exceptionLogSource, string.Format("{0}  发送->{1}  读取头->{2}", "发送和读取数据", BitConverter.ToString(requestData), BitConverter.ToString(receiveHead)), LogLevel.Error);
                                     }
 
                                     // 重新建立连接
@@ -651,7 +651,7 @@ namespace Ptl.Device.Communication
                                     GetDataFromNetwork(dataLength);
                                     if (defaultLogger != null)
                                     {
-                                        defaultLogger.Write(reTag01, string.Format("{0}  发送->{1}", "串口设置已重置", BitConverter.ToString(originalRequestData)), LogLevel.Error);
+                                        defaultLogger.Write(exceptionLogSource, string.Format("{0}  发送->{1}", "串口设置已重置", BitConverter.ToString(originalRequestData)), LogLevel.Error);
                                     }
                                 }
                             }
@@ -659,7 +659,7 @@ namespace Ptl.Device.Communication
                             {
                                 if (defaultLogger != null)
                                 {
-                                    defaultLogger.Write(reTag01, string.Format("{0}  发送->{1}", "串口设置重置失败", BitConverter.ToString(requestData)), LogLevel.Error);
+                                    defaultLogger.Write(exceptionLogSource, string.Format("{0}  发送->{1}", "串口设置重置失败", BitConverter.ToString(requestData)), LogLevel.Error);
                                 }
 
                                 // 重新建立连接

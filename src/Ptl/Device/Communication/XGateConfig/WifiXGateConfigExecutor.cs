@@ -200,10 +200,10 @@ namespace Ptl.Device.Communication.XGateConfig
             var udpClient = new UdpClient();
             try
             {
-                var c0 = Encoding.ASCII.GetBytes("HF-A11ASSISTHREAD");
-                var c1 = Encoding.ASCII.GetBytes("+ok");
+                var assistRequest = Encoding.ASCII.GetBytes("HF-A11ASSISTHREAD");
+                var okReply = Encoding.ASCII.GetBytes("+ok");
 
-                udpClient.Send(c0, c0.Length, multicastEndPoint);
+                udpClient.Send(assistRequest, assistRequest.Length, multicastEndPoint);
                 if (loggerIsTxt)
                 {
                     logger.Log(GetType().Name, string.Format(CultureInfo.CurrentCulture, Properties.Resources.SentDataFormat, multicastEndPoint, "HF-A11ASSISTHREAD"));
@@ -231,7 +231,7 @@ namespace Ptl.Device.Communication.XGateConfig
                         break;
                     }
                 }
-                udpClient.Send(c1, c1.Length, multicastEndPoint);
+                udpClient.Send(okReply, okReply.Length, multicastEndPoint);
                 if (loggerIsTxt)
                 {
                     logger.Log(GetType().Name, string.Format(CultureInfo.CurrentCulture, Properties.Resources.SentDataFormat, multicastEndPoint, "+ok"));

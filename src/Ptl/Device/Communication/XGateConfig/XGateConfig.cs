@@ -188,7 +188,7 @@ namespace Ptl.Device.Communication.XGateConfig
             // The TCP variant connects to localEndPoint's address on port 502 rather than
             // broadcasting, so that address must be the device itself. It throws if the connection
             // fails.
-            using (var tcpClient = new TcpClient(localEndPoint.Address.ToString(), 502))
+            using (var tcpClient = new TcpClient(localEndPoint.Address.ToString(), XGate.DefaultIPEndPointPort))
             {
                 var netStream = tcpClient.GetStream();
 
@@ -377,7 +377,7 @@ namespace Ptl.Device.Communication.XGateConfig
             var logger = Logger.Instance as DefaultTextFileLogger;
             Byte[] responseMessages = null;
 
-            using (var tcpClient = new TcpClient(localEndPoint.Address.ToString(), 502))
+            using (var tcpClient = new TcpClient(localEndPoint.Address.ToString(), XGate.DefaultIPEndPointPort))
             {
 
                 var netStream = tcpClient.GetStream();
