@@ -220,13 +220,13 @@ namespace Ptl.Device.Communication
 
                     try
                     {
-                        int result = 1;
+                        int keepAliveOn = 1;
                         int keepAliveTime = 5000;               // 默认5秒没有数据传输，发送一个数据包
                         int keepAliveInterval = 5000;           // 如果连不上，5秒后再连一次
                         // Three 32-bit values in machine byte order for the KeepAliveValues
                         // control code: on flag 1, idle time 5000 ms, probe interval 5000 ms.
                         byte[] inValue = new byte[3 * 4];       // 是4的倍数
-                        BitConverter.GetBytes(result).CopyTo(inValue, 0);
+                        BitConverter.GetBytes(keepAliveOn).CopyTo(inValue, 0);
                         BitConverter.GetBytes(keepAliveTime).CopyTo(inValue, 4);
                         BitConverter.GetBytes(keepAliveInterval).CopyTo(inValue, 8);
 
@@ -334,16 +334,16 @@ namespace Ptl.Device.Communication
                 // The loop runs until exactly count bytes have arrived. Each Receive is bounded by
                 // the ReceiveTimeout option. A count of 0 returns an empty array without touching
                 // the socket.
-                int temp = this.socket.Receive(result, result.Length - count, count, SocketFlags.None);
+                int received = this.socket.Receive(result, result.Length - count, count, SocketFlags.None);
                 // Receive returns 0 only when the peer has closed the connection. This is raised
                 // as socket error 10058 (WSAESHUTDOWN).
-                if (temp == 0)
+                if (received == 0)
                 {
                     throw new SocketException(10058);
                 }
                 else
                 {
-                    count -= temp;
+                    count -= received;
                 }
             }
             return result;
