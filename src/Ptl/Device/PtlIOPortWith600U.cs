@@ -80,7 +80,7 @@ namespace Ptl.Device
             {
                 // Only 1 to 247 are accepted; 0 and 248 to 255 throw before either the port or the
                 // controller changes.
-                if (value < 1 || 247 < value)
+                if (value < SpecialAddress.UnicastProtocolMinAddress || SpecialAddress.UnicastProtocolMaxAddress < value)
                 {
                     throw new ArgumentOutOfRangeException(@"value");
                 }

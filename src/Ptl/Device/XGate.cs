@@ -194,7 +194,7 @@ namespace Ptl.Device
         {
         }
 
-        public XGate(IPAddress ipAddress, byte busCount) : this(new IPEndPoint(ipAddress, 502), busCount)
+        public XGate(IPAddress ipAddress, byte busCount) : this(new IPEndPoint(ipAddress, DefaultIPEndPointPort), busCount)
         {
         }
 
@@ -378,7 +378,7 @@ namespace Ptl.Device
             // Port 502 is the standard Modbus TCP port, so it is left out: the default endpoint
             // shows as just the address, any other as address:port. This string also names the
             // worker thread.
-            if (this._ipEndPoint.Port == 502)
+            if (this._ipEndPoint.Port == DefaultIPEndPointPort)
             {
                 return this._ipEndPoint.Address.ToString();
             }

@@ -52,7 +52,7 @@ namespace Ptl.Device {
 
                 // A bare address is looked up on port 502, so a gate stored on any other port is
                 // not found this way.
-                IPEndPoint iPEndPoint = new IPEndPoint(ip, 502);
+                IPEndPoint iPEndPoint = new IPEndPoint(ip, XGate.DefaultIPEndPointPort);
                 return this[iPEndPoint];
             }
         }
@@ -92,7 +92,7 @@ namespace Ptl.Device {
             }
 
             // Uses the same port-502 rule as the indexer.
-            IPEndPoint iPEndPoint = new IPEndPoint(ip, 502);
+            IPEndPoint iPEndPoint = new IPEndPoint(ip, XGate.DefaultIPEndPointPort);
             return this.Remove(iPEndPoint);
         }
         public bool Remove(IPEndPoint ipEndPoint) {
