@@ -110,7 +110,7 @@ namespace Ptl.Device
             // queued value command survives a clear.
             lock (this.GetSyncRoot())
             {
-                this.GetCommandQueue2().Clear();
+                this.GetQueuedCommands().Clear();
                 this.RemoveHeartbeat();
 
                 // Matches are collected first and removed afterwards, because removing while

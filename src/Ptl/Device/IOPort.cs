@@ -146,28 +146,28 @@ namespace Ptl.Device
 			add
 			{
 				EventHandler comparand = this._appearanceChanged;
-				EventHandler value2;
+				EventHandler snapshot;
 
 				do
 				{
-					value2 = comparand;
+					snapshot = comparand;
 					// This is a compare-and-swap loop; it retries until the field still held the
 					// snapshot that was combined.
-					comparand = Interlocked.CompareExchange<EventHandler>(ref this._appearanceChanged, (EventHandler)Delegate.Combine(value2, value), comparand);
+					comparand = Interlocked.CompareExchange<EventHandler>(ref this._appearanceChanged, (EventHandler)Delegate.Combine(snapshot, value), comparand);
 				}
-				while (comparand != value2);
+				while (comparand != snapshot);
 			}
 			remove
 			{
 				EventHandler comparand = this._appearanceChanged;
-				EventHandler value2;
+				EventHandler snapshot;
 
 				do
 				{
-					value2 = comparand;
-					comparand = Interlocked.CompareExchange<EventHandler>(ref this._appearanceChanged, (EventHandler)Delegate.Remove(value2, value), comparand);
+					snapshot = comparand;
+					comparand = Interlocked.CompareExchange<EventHandler>(ref this._appearanceChanged, (EventHandler)Delegate.Remove(snapshot, value), comparand);
 				}
-				while (comparand != value2);
+				while (comparand != snapshot);
 			}
 		}
 

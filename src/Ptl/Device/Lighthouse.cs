@@ -46,18 +46,18 @@ namespace Ptl.Device
         /// <param name="music">指定音响编号。</param>
         public virtual void Display(LightOnOffPeriod period, LightOnOffRatio ratio, byte music = 1)
         {
-            LightOnOffProtocol protocol1 = new LightOnOffProtocol();
-            protocol1.DeviceType = Owner.MajorType;
-            protocol1.Channel = Index;
-            protocol1.Period = period;
-            protocol1.Ratio = ratio;
+            LightOnOffProtocol protocol = new LightOnOffProtocol();
+            protocol.DeviceType = Owner.MajorType;
+            protocol.Channel = Index;
+            protocol.Period = period;
+            protocol.Ratio = ratio;
             // Music numbers above 15 are clamped to 15; example: 20 is sent as 15.
             if (music > 15)
             {
                 music = 15;
             }
-            protocol1.Address = music;
-            DisplayLighthouseCommand command1 = new DisplayLighthouseCommand(protocol1);
+            protocol.Address = music;
+            DisplayLighthouseCommand command = new DisplayLighthouseCommand(protocol);
 
             // Queuing a command removes any pending heartbeat first, so the light command is not
             // delayed behind it.
@@ -66,7 +66,7 @@ namespace Ptl.Device
             {
                 // Appended, so commands are sent in call order; CurrentAppearance changes only
                 // after the command succeeds.
-                GetCommands().Add(command1);
+                GetCommands().Add(command);
             }
         }
 
@@ -75,15 +75,15 @@ namespace Ptl.Device
         /// </summary>
         public virtual void Clear()
         {
-            PortAddressCommand protocol1 = new PortAddressCommand();
-            protocol1.DeviceType = Owner.MajorType;
-            protocol1.Offset = Index;
-            ClearLighthouseCommand command1 = new ClearLighthouseCommand(protocol1);
+            PortAddressCommand protocol = new PortAddressCommand();
+            protocol.DeviceType = Owner.MajorType;
+            protocol.Offset = Index;
+            ClearLighthouseCommand command = new ClearLighthouseCommand(protocol);
 
             Owner.RemoveHeartbeat();
             lock (GetSyncRoot())
             {
-                GetCommands().Add(command1);
+                GetCommands().Add(command);
             }
         }
 
@@ -103,19 +103,19 @@ namespace Ptl.Device
                 // queued commands; no music number is set here.
                 if (CurrentAppearance.ON)
                 {
-                    LightOnOffProtocol protocol1 = new LightOnOffProtocol();
-                    protocol1.DeviceType = Owner.MajorType;
-                    protocol1.Channel = Index;
-                    protocol1.Period = CurrentAppearance.Period;
-                    protocol1.Ratio = CurrentAppearance.Ratio;
-                    command = new DisplayLighthouseCommand(protocol1);
+                    LightOnOffProtocol protocol = new LightOnOffProtocol();
+                    protocol.DeviceType = Owner.MajorType;
+                    protocol.Channel = Index;
+                    protocol.Period = CurrentAppearance.Period;
+                    protocol.Ratio = CurrentAppearance.Ratio;
+                    command = new DisplayLighthouseCommand(protocol);
                 }
                 else
                 {
-                    PortAddressCommand protocol1 = new PortAddressCommand();
-                    protocol1.DeviceType = Owner.MajorType;
-                    protocol1.Offset = Index;
-                    command = new ClearLighthouseCommand(protocol1);
+                    PortAddressCommand protocol = new PortAddressCommand();
+                    protocol.DeviceType = Owner.MajorType;
+                    protocol.Offset = Index;
+                    command = new ClearLighthouseCommand(protocol);
                 }
 
                 Owner.RemoveHeartbeat();

@@ -264,19 +264,19 @@ namespace Ptl.Device
 		{
 			ClearModeProtocol clearProtocol = new ClearModeProtocol();
 			clearProtocol.Mode = Communication.Command.Clear600UMode.Button;
-			Clear600UCommand item = new Clear600UCommand(clearProtocol);
+			Clear600UCommand clearCommand = new Clear600UCommand(clearProtocol);
 			Display600UProtocol displayProtocol = new Display600UProtocol();
 			displayProtocol.DeviceType = _minorType;
 			displayProtocol.Content = content ?? new Communication.Command.Display600UContent();
 			displayProtocol.LightMode = lightMode ?? Communication.Command.LightMode.Default;
 			displayProtocol.SoundMode = sound;
-			Display600UOperation item2 = new Display600UOperation(displayProtocol, enableCollect);
+			Display600UOperation displayCommand = new Display600UOperation(displayProtocol, enableCollect);
 			// Pending heartbeats are dropped before real work is queued.
 			RemoveHeartbeat();
 			lock (GetSyncRoot())
 			{
-				GetDeferredCommands().Add(item);
-				GetDeferredCommands().Add(item2);
+				GetDeferredCommands().Add(clearCommand);
+				GetDeferredCommands().Add(displayCommand);
 			}
 		}
 
@@ -292,11 +292,11 @@ namespace Ptl.Device
 		{
 			ClearModeProtocol clearProtocol = new ClearModeProtocol();
 			clearProtocol.Mode = mode;
-			Clear600UCommand item = new Clear600UCommand(clearProtocol);
+			Clear600UCommand clearCommand = new Clear600UCommand(clearProtocol);
 			RemoveHeartbeat();
 			lock (GetSyncRoot())
 			{
-				GetDeferredCommands().Add(item);
+				GetDeferredCommands().Add(clearCommand);
 			}
 		}
 
@@ -404,8 +404,8 @@ namespace Ptl.Device
 						Clear600UCommand clearCommand = command as Clear600UCommand;
 						if (clearCommand != null)
 						{
-							bool flag = false;
-							bool flag2 = false;
+							bool appearanceChanged = false;
+							bool clearedAll = false;
 							Communication.Command.Clear600UMode mode = ((ClearModeProtocol)clearCommand.Protocol).Mode;
 							switch (mode)
 							{
@@ -420,36 +420,36 @@ namespace Ptl.Device
 								_currentAppearance.Background = null;
 								_currentAppearance.Light = Communication.Command.LightMode.Default;
 								_currentAppearance.Sound = Communication.Command.SoundMode.Silent;
-								flag = true;
-								flag2 = true;
+								appearanceChanged = true;
+								clearedAll = true;
 								break;
 							// Either row clear empties the single stored text, since the
 							// appearance keeps only one text for both rows.
 							case Communication.Command.Clear600UMode.FirstRow:
 							case Communication.Command.Clear600UMode.SecondRow:
 								_currentAppearance.Text = string.Empty;
-								flag = true;
+								appearanceChanged = true;
 								break;
 							case Communication.Command.Clear600UMode.Sound:
 								_currentAppearance.Sound = Communication.Command.SoundMode.Silent;
-								flag = true;
+								appearanceChanged = true;
 								break;
 							}
-							if (flag)
+							if (appearanceChanged)
 							{
 								// AppearanceChanged fires before ClearAll, so ClearAll listeners
 								// see the reset appearance.
 								OnAppearanceChanged(EventArgs.Empty);
 							}
-							if (flag2)
+							if (clearedAll)
 							{
 								OnClearAll(EventArgs.Empty);
 							}
 						}
 						if (clearCommand != null)
 						{
-							CommunicationStatistics communicationStatistics2 = ProcessCommands(communicationClient);
-							communicationStatistics.Merge(communicationStatistics2);
+							CommunicationStatistics nextStatistics = ProcessCommands(communicationClient);
+							communicationStatistics.Merge(nextStatistics);
 						}
 					}
 				}

@@ -1812,8 +1812,8 @@ namespace Ptl.Device
                         // successful clears.
                         if (clearMessage != null)
                         {
-                            CommunicationStatistics cs2 = this.ProcessCommands(communicationClient);
-                            cs.Merge(cs2);
+                            CommunicationStatistics nextCs = this.ProcessCommands(communicationClient);
+                            cs.Merge(nextCs);
                         }
                     }
                 }

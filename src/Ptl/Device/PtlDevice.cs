@@ -85,7 +85,7 @@ namespace Ptl.Device {
                 return this._address;
             }
             set {
-                if (value < 1 || 247 < value) {
+                if (value < SpecialAddress.UnicastProtocolMinAddress || SpecialAddress.UnicastProtocolMaxAddress < value) {
                     throw new ArgumentOutOfRangeException("value");
                 }
 
@@ -115,16 +115,16 @@ namespace Ptl.Device {
         }
 
         private readonly Collection<PtlCommand> _queuedCommands = new Collection<PtlCommand>();
-        internal Collection<PtlCommand> GetCommandQueue2() {
+        internal Collection<PtlCommand> GetQueuedCommands() {
             return this._queuedCommands;
         }
 
         /// <summary>
         /// Counts toward CommandCount, so a non-empty list here also blocks new heartbeats.
         /// </summary>
-        private readonly Collection<PtlCommand> _executedCommands = new Collection<PtlCommand>();
+        private readonly Collection<PtlCommand> _deferredCommands = new Collection<PtlCommand>();
         internal Collection<PtlCommand> GetDeferredCommands() {
-            return this._executedCommands;
+            return this._deferredCommands;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Ptl.Device {
         /// </summary>
         public virtual int CommandCount {
             get {
-                return this._queuedCommands.Count + this._executedCommands.Count;
+                return this._queuedCommands.Count + this._deferredCommands.Count;
             }
         }
 
@@ -256,7 +256,7 @@ namespace Ptl.Device {
             lock (this._syncRoot) {
                 this._queuedCommands.Clear();
                 this._heartbeats.Clear();
-                this._executedCommands.Clear();
+                this._deferredCommands.Clear();
             }
         }
 

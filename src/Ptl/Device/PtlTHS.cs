@@ -136,8 +136,8 @@ namespace Ptl.Device
                 do
                 {
                     comparand = eventHandler;
-                    EventHandler<THSEventArgs> value2 = (EventHandler<THSEventArgs>)Delegate.Combine(comparand, value);
-                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<THSEventArgs>>(ref _ReadTHSValue, value2, comparand);
+                    EventHandler<THSEventArgs> updated = (EventHandler<THSEventArgs>)Delegate.Combine(comparand, value);
+                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<THSEventArgs>>(ref _ReadTHSValue, updated, comparand);
                 }
                 while (eventHandler != comparand);
             }
@@ -148,8 +148,8 @@ namespace Ptl.Device
                 do
                 {
                     comparand = eventHandler;
-                    EventHandler<THSEventArgs> value2 = (EventHandler<THSEventArgs>)Delegate.Remove(comparand, value);
-                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<THSEventArgs>>(ref _ReadTHSValue, value2, comparand);
+                    EventHandler<THSEventArgs> updated = (EventHandler<THSEventArgs>)Delegate.Remove(comparand, value);
+                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<THSEventArgs>>(ref _ReadTHSValue, updated, comparand);
                 }
                 while (eventHandler != comparand);
             }

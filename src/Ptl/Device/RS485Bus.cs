@@ -310,11 +310,11 @@ namespace Ptl.Device
             // Subscribers are notified for every error; only the log entry below is throttled.
             this.OnCommunicationClientConnectionError(e);
 
-            string sender2 = this.unicastCommunicationClient.Name;
+            string logSource = this.unicastCommunicationClient.Name;
             //计时器：如果打印时间大于规定的上报时间，则打印错误日志，并更新时间
             if (DateTime.Now - this.lastReportCommunicationExceptionTime > this.ReportCommunicationExceptionInterval)
             {
-                Logger.Instance.Write(sender2, e.Exception.ToString(), LogLevel.Error);
+                Logger.Instance.Write(logSource, e.Exception.ToString(), LogLevel.Error);
 
                 this.lastReportCommunicationExceptionTime = DateTime.Now;
             }
@@ -325,7 +325,7 @@ namespace Ptl.Device
             // Subscribers see the change before device states are reset.
             this.OnCommunicationClientConnectedChanged(e);
 
-            string sender2 = this.unicastCommunicationClient.Name;
+            string logSource = this.unicastCommunicationClient.Name;
 
             //假如未连接，则设置当前bus所有设备IsInError为Unknown，并且写日志
             if (this.unicastCommunicationClient.Connected != true)
@@ -336,29 +336,29 @@ namespace Ptl.Device
                     // report sets it again.
                     device.InError = null;
                 }
-                Logger.Instance.Write(sender2, Resources.CommunicationLostThenSetDevicesInErrorUnknown, LogLevel.Information);
+                Logger.Instance.Write(logSource, Resources.CommunicationLostThenSetDevicesInErrorUnknown, LogLevel.Information);
             }
         }
 
         private void OnDeviceError(object sender, PtlDeviceErrorEventArgs e)
         {
             var d = (PtlDevice)sender;
-            string sender2 = unicastCommunicationClient.Name + Resources.Dash + d.Address;
+            string logSource = unicastCommunicationClient.Name + Resources.Dash + d.Address;
 
-            Logger.Instance.Write(sender2, e.Exception.ToString(), LogLevel.Error);
+            Logger.Instance.Write(logSource, e.Exception.ToString(), LogLevel.Error);
         }
 
         private void OnDeviceInErrorChanged(object sender, EventArgs e)
         {
             var device = (PtlDevice)sender;
-            string sender2 = unicastCommunicationClient.Name + Resources.Dash + device.Address;
+            string logSource = unicastCommunicationClient.Name + Resources.Dash + device.Address;
 
             // A change to true or null is ignored here. Only recovery to false is handled.
             if (device.InError == false)
             {
                 if (this.deviceInErrorResolvedList.Contains(device))
                 {
-                    Logger.Instance.Write(sender2, Resources.ErrorRepairedThenRefresh, LogLevel.Information);
+                    Logger.Instance.Write(logSource, Resources.ErrorRepairedThenRefresh, LogLevel.Information);
 
                     // Refresh runs on the thread pool so the event callback returns without
                     // waiting for device I/O. A device is never removed from the list, so each

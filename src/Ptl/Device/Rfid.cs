@@ -262,8 +262,8 @@ namespace Ptl.Device
                 do
                 {
                     comparand = eventHandler;
-                    EventHandler<RfidReadEventargs> value2 = (EventHandler<RfidReadEventargs>)Delegate.Combine(comparand, value);
-                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<RfidReadEventargs>>(ref _readed, value2, comparand);
+                    EventHandler<RfidReadEventargs> updated = (EventHandler<RfidReadEventargs>)Delegate.Combine(comparand, value);
+                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<RfidReadEventargs>>(ref _readed, updated, comparand);
                 }
                 while (eventHandler != comparand);
             }
@@ -274,8 +274,8 @@ namespace Ptl.Device
                 do
                 {
                     comparand = eventHandler;
-                    EventHandler<RfidReadEventargs> value2 = (EventHandler<RfidReadEventargs>)Delegate.Remove(comparand, value);
-                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<RfidReadEventargs>>(ref _readed, value2, comparand);
+                    EventHandler<RfidReadEventargs> updated = (EventHandler<RfidReadEventargs>)Delegate.Remove(comparand, value);
+                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<RfidReadEventargs>>(ref _readed, updated, comparand);
                 }
                 while (eventHandler != comparand);
             }
@@ -298,8 +298,8 @@ namespace Ptl.Device
                 do
                 {
                     comparand = eventHandler;
-                    EventHandler<ReadHRDLengthArgs> value2 = (EventHandler<ReadHRDLengthArgs>)Delegate.Combine(comparand, value);
-                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<ReadHRDLengthArgs>>(ref _readHRDLengthFinish, value2, comparand);
+                    EventHandler<ReadHRDLengthArgs> updated = (EventHandler<ReadHRDLengthArgs>)Delegate.Combine(comparand, value);
+                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<ReadHRDLengthArgs>>(ref _readHRDLengthFinish, updated, comparand);
                 }
                 while (eventHandler != comparand);
             }
@@ -310,8 +310,8 @@ namespace Ptl.Device
                 do
                 {
                     comparand = eventHandler;
-                    EventHandler<ReadHRDLengthArgs> value2 = (EventHandler<ReadHRDLengthArgs>)Delegate.Remove(comparand, value);
-                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<ReadHRDLengthArgs>>(ref _readHRDLengthFinish, value2, comparand);
+                    EventHandler<ReadHRDLengthArgs> updated = (EventHandler<ReadHRDLengthArgs>)Delegate.Remove(comparand, value);
+                    eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler<ReadHRDLengthArgs>>(ref _readHRDLengthFinish, updated, comparand);
                 }
                 while (eventHandler != comparand);
             }
