@@ -33,7 +33,7 @@ namespace RfidModeCommands
                 // Values above 5 are silently ignored, so the mode stays at the previous value.
                 // From the constructor that is the default 0x05. For example, new
                 // RfidModeCommand(9) sends mode 5.
-                if (value >= (byte)0x00 && value <= (byte)0x05)
+                if (value >= 0x00 && value <= 0x05)
                 {
                     this._key = value;
                     return;
@@ -75,7 +75,6 @@ namespace RfidModeCommands
             // statistics or events are recorded.
             Rfid pickTorch = (Rfid)device;
 
-            string mittente = client.Name + " - " + device.Address.ToString();
 
             CommunicationStatistics stats = new CommunicationStatistics();
             DateTime start = DateTime.Now;

@@ -43,7 +43,7 @@ namespace SerialPortProtocols
                 (byte)(Settings.BaudRate % 256),
                 (byte)Settings.Parity,
                 (byte)Settings.StopBits,
-                (byte)Settings.DataBits
+                Settings.DataBits
             };
         }
 

@@ -51,7 +51,7 @@ namespace Execution.ButtonRead
 				andonKit.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, protocol, beginTime, endTime));
 				// Any position reading 1 queues a heartbeat with the flags before individual
 				// button events are raised.
-				if (bitmap.Positions.Contains((byte)1)) {
+				if (bitmap.Positions.Contains(1)) {
 					andonKit.QueueHeartbeat(bitmap.Flags);
 				}
 				// Positions 1 to 5 map to button numbers 1 to 5; the bitmap must hold at least

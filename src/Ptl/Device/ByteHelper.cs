@@ -15,7 +15,7 @@ namespace Ptl.Device
         public static int getLow4(byte data)
         {
             // Example: 0xA7 gives 7.
-            return (int)(data & 0xf);
+            return data & 0xf;
         }
         /// <summary>
         /// 获取高四位的int型数据
@@ -25,7 +25,7 @@ namespace Ptl.Device
         public static int getHeight4(byte data)
         {
             // Example: 0xA7 gives 10; the mask keeps the result in 0–15.
-            return (int)((data & 0xf0) >> 0x4);
+            return (data & 0xf0) >> 0x4;
         }
         public static string ToHexStrFromByte(byte[] byteDatas)
         {

@@ -411,10 +411,10 @@ namespace Ptl.Device
             writer.WriteValue(this.EnableLight);
             writer.WriteEndElement();
             writer.WriteStartElement("InputPortsCount");
-            writer.WriteValue((int)this.InputPortsCount);
+            writer.WriteValue(this.InputPortsCount);
             writer.WriteEndElement();
             writer.WriteStartElement("OutputPortsCount");
-            writer.WriteValue((int)this.OutputPortsCount);
+            writer.WriteValue(this.OutputPortsCount);
             writer.WriteEndElement();
             writer.WriteStartElement("ConnectTimeoutInMilliseconds");
             writer.WriteValue(this.ConnectTimeoutInMilliseconds);
@@ -903,7 +903,7 @@ namespace Ptl.Device
             // An out-of-range index returns null, the same as a port not yet read.
             if (portIndex < this._currentAppearance.InputPortStatuses.Count)
             {
-                return this._currentAppearance.InputPortStatuses[(int)portIndex];
+                return this._currentAppearance.InputPortStatuses[portIndex];
             }
             return null;
         }
@@ -958,7 +958,7 @@ namespace Ptl.Device
                 }
                 for (byte i = 0; i < this._currentAppearance.OutputPortStatuses.Count; i++)
                 {
-                    OutputPortStatus outputPortStatus = this._currentAppearance.OutputPortStatuses[(int)i];
+                    OutputPortStatus outputPortStatus = this._currentAppearance.OutputPortStatuses[i];
                     OutputPortProtocol command = new OutputPortProtocol();
                     command.PortIndex = i;
                     command.Status.ON = outputPortStatus.ON;
@@ -1116,7 +1116,7 @@ namespace Ptl.Device
                             else if (collectInputPortProtocol != null)
                             {
                                 byte index = collectInputPortProtocol.Value;
-                                InputPortStatus? oldValue = this.CurrentAppearance.InputPortStatuses[(int)index];
+                                InputPortStatus? oldValue = this.CurrentAppearance.InputPortStatuses[index];
                                 InputPortStatus? newValue = status;
                                 // Ports start as null (never read), so the first successful poll
                                 // of each port always counts as a change. A null result is stored
@@ -1142,7 +1142,7 @@ namespace Ptl.Device
                                         }
                                     }
                                     changed = true;
-                                    this.CurrentAppearance.InputPortStatuses[(int)index] = status;
+                                    this.CurrentAppearance.InputPortStatuses[index] = status;
                                     if (status != null)
                                     {
                                         XGateInputPortStatusChangedEventArgs statusChangedEventArgs = new XGateInputPortStatusChangedEventArgs();
@@ -1170,7 +1170,7 @@ namespace Ptl.Device
                                 // PortIndex indexes the appearance list directly, so it must be
                                 // below OutputPortsCount. Otherwise the exception is caught below
                                 // and the command stays queued.
-                                OutputPortStatus oldStatus = this.CurrentAppearance.OutputPortStatuses[(int)setOutputPortProtocol.PortIndex];
+                                OutputPortStatus oldStatus = this.CurrentAppearance.OutputPortStatuses[setOutputPortProtocol.PortIndex];
                                 OutputPortStatus newStatus = new OutputPortStatus();
                                 newStatus.ON = setOutputPortProtocol.Status.ON;
                                 newStatus.OnOffPeriod = setOutputPortProtocol.Status.OnOffPeriod;
@@ -1179,7 +1179,7 @@ namespace Ptl.Device
                                 {
                                     changed = true;
                                 }
-                                this.CurrentAppearance.OutputPortStatuses[(int)setOutputPortProtocol.PortIndex] = newStatus;
+                                this.CurrentAppearance.OutputPortStatuses[setOutputPortProtocol.PortIndex] = newStatus;
                                 string successfulText = string.Format(CultureInfo.CurrentCulture, Resources.SetOutputPortStatusSuccessfulResultFormat, new object[]
                                 {
                                     (OutputPortName)setOutputPortProtocol.PortIndex,

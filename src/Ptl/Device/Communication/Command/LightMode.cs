@@ -34,9 +34,9 @@ namespace Ptl.Device.Communication.Command
 			var mode = new LightMode();
 			// Bits 7-5 hold the colour, bits 4-3 the period and bits 2-0 the ratio; the masked
 			// bits are not shifted, so the enum values must sit at those positions.
-			mode.Color = (LightColor)(byte)(data & (byte)0xE0);
-			mode.Period = (LightOnOffPeriod)(byte)(data & (byte)0x18);
-			mode.Ratio = (LightOnOffRatio)(byte)(data & (byte)0x07);
+			mode.Color = (LightColor)(byte)(data & 0xE0);
+			mode.Period = (LightOnOffPeriod)(byte)(data & 0x18);
+			mode.Ratio = (LightOnOffRatio)(byte)(data & 0x07);
 			return mode;
 		}
 		#endregion

@@ -48,7 +48,7 @@ namespace Ptl.Device.Communication.XGateSettings
     /// <summary>
     /// 默认数据位，8
     /// </summary>
-    private byte dataBits = (byte)8;
+    private byte dataBits = 8;
 
     /// <summary>
     /// 获取或设置传输协议的字节内的二进制位数
