@@ -39,7 +39,6 @@ namespace AndonKitCommands
             // The cast throws InvalidCastException before the try block if the device is not an
             // AndonKit, so no statistics or error event are recorded for that case.
             AndonKit andonKit = (AndonKit)ptlDevice;
-            string logFormatString = client.Name + Global.LogInterface + ptlDevice.Address.ToString();
 
             CommunicationStatistics communicationStatistics = new CommunicationStatistics();
 

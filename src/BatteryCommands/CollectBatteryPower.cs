@@ -38,7 +38,6 @@ namespace BatteryCommands
             // The cast runs outside the try block, so a device of the wrong type throws instead of
             // returning a failed result.
             PtlBattery giveOutPowerBattery = (PtlBattery)ptlDevice;
-            string logFormatString = client.Name + Global.LogInterface + ptlDevice.Address.ToString();
 
             CommunicationStatistics communicationStatistics = new CommunicationStatistics();
 

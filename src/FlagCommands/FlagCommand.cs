@@ -76,7 +76,6 @@ namespace FlagCommands
             // of being returned as an error result.
             Rfid pickTorch = (Rfid)device;
 
-            string sender = client.Name + " - " + device.Address.ToString();
 
             CommunicationStatistics stats = new CommunicationStatistics();
             DateTime start = DateTime.Now;

@@ -65,7 +65,6 @@ namespace IndexCommands
             // straight to the caller.
             PtlTHS ths = (PtlTHS)device;
 
-            string mittente = client.Name + " - " + device.Address.ToString();
 
             CommunicationStatistics stats = new CommunicationStatistics();
             DateTime start = DateTime.Now;

@@ -99,7 +99,6 @@ namespace RfidCommands
             // The cast happens before the try block, so a non-Rfid device throws instead of
             // producing a failed result.
             Rfid rfid = (Rfid)ptlDevice;
-            string logFormatString = client.Name + Global.LogInterface + ptlDevice.Address.ToString();
 
             CommunicationStatistics communicationStatistics = new CommunicationStatistics();
 

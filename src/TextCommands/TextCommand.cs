@@ -65,7 +65,6 @@ namespace TextCommands
             // instead of producing an error result.
             Rfid pickTorch = (Rfid)device;
 
-            string mittente = client.Name + " - " + device.Address.ToString();
 
             CommunicationStatistics stats = new CommunicationStatistics();
             DateTime start = DateTime.Now;

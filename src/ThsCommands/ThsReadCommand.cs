@@ -38,7 +38,6 @@ namespace ThsCommands
             PtlTHS ths = (PtlTHS)device;
 
 
-            string mittente = client.Name + " - " + device.Address.ToString();
 
             CommunicationStatistics stats = new CommunicationStatistics();
             DateTime start = DateTime.Now;

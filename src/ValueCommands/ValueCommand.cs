@@ -66,7 +66,6 @@ namespace ValueCommands
             // statistics are recorded.
             Rfid pickTorch = (Rfid)device;
 
-            string mittente = client.Name + " - " + device.Address.ToString();
 
             CommunicationStatistics stats = new CommunicationStatistics();
             DateTime start = DateTime.Now;
