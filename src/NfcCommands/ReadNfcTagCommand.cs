@@ -35,9 +35,9 @@ namespace NfcCommands
                 sw.Start();
 
 
-                HexIdProtocol cmd = new HexIdProtocol();
+                HexIdProtocol protocol = new HexIdProtocol();
                 PtlNFCEventArgs nfc = new PtlNFCEventArgs(
-                    communicationClient.Execute<String>(device.Address, cmd));
+                    communicationClient.Execute<String>(device.Address, protocol));
 
                 // The tag id string from the device goes to the read event without being checked.
                 // The event is raised while the stopwatch is still running.
@@ -52,7 +52,7 @@ namespace NfcCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cmd, start, end));
+                                                protocol, start, end));
 
                 operationStatus.SetSuccess(true);
                 device.InError = false;

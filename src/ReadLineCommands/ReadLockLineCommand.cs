@@ -33,10 +33,10 @@ namespace ReadLineCommands
                 sw.Reset();
                 sw.Start();
 
-                BinaryByteProtocol cs =
+                BinaryByteProtocol protocol =
                     new BinaryByteProtocol();
                 String status =
-                    communicationClient.Execute<string>(device.Address, cs);
+                    communicationClient.Execute<string>(device.Address, protocol);
 
                 int length = (int)unicastDevice.MinorType;
                 // Same trimming as the other lock reads: an eight-character reply keeps its last
@@ -44,9 +44,9 @@ namespace ReadLineCommands
                 // exchange is then counted as failed.
                 status = status.Substring(8 - length, length);
 
-                EleLockEventArgs het = new EleLockEventArgs();
-                het.AddItem(status);
-                unicastDevice.RaiseReadStatus(het);
+                EleLockEventArgs args = new EleLockEventArgs();
+                args.AddItem(status);
+                unicastDevice.RaiseReadStatus(args);
 
                 end = DateTime.Now;
                 sw.Stop();
@@ -56,7 +56,7 @@ namespace ReadLineCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cs, start, end));
+                                                protocol, start, end));
 
                 operationStatus.SetSuccess(true);
                 device.InError = false;

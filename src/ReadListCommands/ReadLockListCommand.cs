@@ -37,13 +37,13 @@ namespace ReadListCommands
                 sw.Reset();
                 sw.Start();
 
-                BinaryListProtocol cs =
+                BinaryListProtocol protocol =
                     new BinaryListProtocol();
 
                 List<String> status =
-                    communicationClient.Execute<List<string>>(device.Address, cs);
+                    communicationClient.Execute<List<string>>(device.Address, protocol);
 
-                EleLockEventArgs het = new EleLockEventArgs();
+                EleLockEventArgs args = new EleLockEventArgs();
                 int length = (int)unicastDevice.MinorType;
 
                 foreach (string s in status)
@@ -53,11 +53,11 @@ namespace ReadListCommands
                     // status event is raised for any entry, including the ones already added. An
                     // empty list still raises the event, with no items in it.
                     string st = s.Substring(8 - length, length); ;
-                    het.AddItem(st);
+                    args.AddItem(st);
                 }
                 // The lamp status event is raised while the stopwatch is still running, so handler
                 // time is included in the measured duration.
-                unicastDevice.RaiseReadLampStatus(het);
+                unicastDevice.RaiseReadLampStatus(args);
 
                 end = DateTime.Now;
                 sw.Stop();
@@ -67,7 +67,7 @@ namespace ReadListCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cs, start, end));
+                                                protocol, start, end));
 
                 operationStatus.SetSuccess(true);
                 device.InError = false;

@@ -32,10 +32,10 @@ namespace ReadStatusCommands
                 sw.Reset();
                 sw.Start();
 
-                BinaryStatusProtocol cs =
+                BinaryStatusProtocol protocol =
                     new BinaryStatusProtocol();
                 String status =
-                    communicationClient.Execute<string>(device.Address, cs);
+                    communicationClient.Execute<string>(device.Address, protocol);
 
                 int length = (int)unicastDevice.MinorType;
                 // Same trimming as the other lock reads: an eight-character reply keeps its last
@@ -43,9 +43,9 @@ namespace ReadStatusCommands
                 // exchange is then counted as failed.
                 status = status.Substring(8 - length, length);
 
-                EleLockEventArgs het = new EleLockEventArgs();
-                het.AddItem(status);
-                unicastDevice.RaiseReadStatus1(het);
+                EleLockEventArgs args = new EleLockEventArgs();
+                args.AddItem(status);
+                unicastDevice.RaiseReadStatus1(args);
 
                 end = DateTime.Now;
                 sw.Stop();
@@ -55,7 +55,7 @@ namespace ReadStatusCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cs, start, end));
+                                                protocol, start, end));
 
                 operationStatus.SetSuccess(true);
                 device.InError = false;

@@ -39,10 +39,10 @@ namespace ReadStringCommands
 
                 // The reply is expected to be a binary string at least eight characters long, as
                 // required by the trimming below.
-                BinaryStringProtocol cs =
+                BinaryStringProtocol protocol =
                     new BinaryStringProtocol();
                 String status =
-                    communicationClient.Execute<string>(device.Address, cs);
+                    communicationClient.Execute<string>(device.Address, protocol);
 
                 int length = (int)unicastDevice.MinorType;
                 // Keeps the rightmost MinorType characters of the reply, on the assumption the
@@ -52,11 +52,11 @@ namespace ReadStringCommands
                 // reports that as a failed exchange even though the device did answer.
                 status = status.Substring(8 - length, length);
 
-                EleLockEventArgs het = new EleLockEventArgs();
-                het.AddItem(status);
+                EleLockEventArgs args = new EleLockEventArgs();
+                args.AddItem(status);
                 // The button status event is raised before the stopwatch stops, so the time spent
                 // in event handlers is included in the measured duration.
-                unicastDevice.RaiseReadButtonStatus(het);
+                unicastDevice.RaiseReadButtonStatus(args);
 
                 end = DateTime.Now;
                 sw.Stop();
@@ -66,7 +66,7 @@ namespace ReadStringCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cs, start, end));
+                                                protocol, start, end));
 
                 operationStatus.SetSuccess(true);
                 device.InError = false;

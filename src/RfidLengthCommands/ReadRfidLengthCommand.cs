@@ -33,9 +33,9 @@ namespace RfidLengthCommands
                 sw.Reset();
                 sw.Start();
 
-                ByteResultProtocol cb = new ByteResultProtocol();
+                ByteResultProtocol protocol = new ByteResultProtocol();
                 byte length =
-                    communicationClient.Execute<byte>(device.Address, cb);
+                    communicationClient.Execute<byte>(device.Address, protocol);
 
 
                 // The length event is raised while the stopwatch is still running, so handler time
@@ -51,7 +51,7 @@ namespace RfidLengthCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cb, start, end));
+                                                protocol, start, end));
 
                 operationStatus.SetSuccess(true);
                 device.InError = false;

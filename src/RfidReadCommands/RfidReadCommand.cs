@@ -87,12 +87,12 @@ namespace RfidReadCommands
                 sw.Reset();
                 sw.Start();
 
-                RfidTagReader cs = new RfidTagReader();
-                cs.StartPosition = this.BlockStart;
-                cs.Count = this.BlockCount;
-                cs.TagType = this.TagType;
+                RfidTagReader protocol = new RfidTagReader();
+                protocol.StartPosition = this.BlockStart;
+                protocol.Count = this.BlockCount;
+                protocol.TagType = this.TagType;
                 ProtocolResponse status =
-                    communicationClient.Execute<ProtocolResponse>(device.Address, cs);
+                    communicationClient.Execute<ProtocolResponse>(device.Address, protocol);
 
                 end = DateTime.Now;
                 sw.Stop();
@@ -102,7 +102,7 @@ namespace RfidReadCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cs, start, end));
+                                                protocol, start, end));
 
                 // The timing, the statistics and the protocol event have already been recorded
                 // before this check. A null response therefore still counts as success, but no

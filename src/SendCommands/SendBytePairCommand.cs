@@ -55,14 +55,14 @@ namespace SendCommands
                 sw.Reset();
                 sw.Start();
 
-                ParameterPairProtocol cs = new ParameterPairProtocol();
+                ParameterPairProtocol protocol = new ParameterPairProtocol();
 
                 // The two values are copied into the protocol object just before sending. Changing
                 // the properties later does not affect a command that has already been sent.
-                cs.SetFirstValue(this.FirstValue);
-                cs.SetSecondValue(this.SecondValue);
+                protocol.SetFirstValue(this.FirstValue);
+                protocol.SetSecondValue(this.SecondValue);
 
-                communicationClient.Execute(device.Address, cs);
+                communicationClient.Execute(device.Address, protocol);
 
                 end = DateTime.Now;
                 sw.Stop();
@@ -74,7 +74,7 @@ namespace SendCommands
 
                 // Update event 
                 unicastDevice.RaiseExecuteProtocol(new Ptl.Device.PtlDeviceExecuteProtocolEventArgs(communicationClient,
-                                                cs, start, end));
+                                                protocol, start, end));
 
                 operationStatus.SetSuccess(true);
                 // InError is cleared only on success. The catch never sets it, so a failure leaves
