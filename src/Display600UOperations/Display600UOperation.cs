@@ -106,7 +106,7 @@ namespace Display600UOperations
 					ptl600U.CurrentAppearance.SubTitle = request.Content.SubTitle;
 					ptl600U.CurrentAppearance.Description = request.Content.Description;
 					ptl600U.CurrentAppearance.Picture = request.Content.Picture;
-					ptl600U.CurrentAppearance.Background = new SurfaceBackground?(request.Content.Background);
+					ptl600U.CurrentAppearance.Background = request.Content.Background;
 					// Light mode is cloned so later changes to the request do not alter the
 					// recorded appearance.
 					ptl600U.CurrentAppearance.Light = request.LightMode.Clone();
@@ -194,7 +194,7 @@ namespace Display600UOperations
 					}
 				}
 
-				device.InError = new bool?(false);
+				device.InError = false;
 			}
 			catch (Exception ex)
 			{

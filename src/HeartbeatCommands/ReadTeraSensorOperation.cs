@@ -97,7 +97,7 @@ namespace HeartbeatCommands
 					}
 				}
 				result.SetSuccess(true);
-				device.InError = new bool?(false);
+				device.InError = false;
 			}
 			catch (Exception ex)
 			{

@@ -133,7 +133,7 @@ namespace ScannerOperations
 					result.SetSuccess(true);
 				}
 
-				scanner.Owner.InError = new bool?(false);
+				scanner.Owner.InError = false;
 			}
 			catch (Exception ex)
 			{
