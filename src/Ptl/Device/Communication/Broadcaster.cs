@@ -235,10 +235,10 @@ namespace Ptl.Device.Communication
         {
             // The HRD length is carried by the mode protocol; the byte is passed through
             // unchanged.
-            var protocole = new BroadcastModeProtocol();
-            protocole.SetMode(length);
+            var protocol = new BroadcastModeProtocol();
+            protocol.SetMode(length);
 
-            m_Client.Execute(protocole);
+            m_Client.Execute(protocol);
         }
     }
 }

@@ -202,7 +202,7 @@ namespace Ptl.Device.Communication
         /// </summary>
         private void Connection()
         {
-            DateTime dtStart = System.DateTime.Now;
+            DateTime connectStart = System.DateTime.Now;
 
             try
             {
@@ -278,11 +278,11 @@ namespace Ptl.Device.Communication
                 this.OnConnectionError(new ConnectionErrorEventArgs(ex));              // 仅记录到日志
 
                 //计算自从请求连接开始已经运行了多长时间
-                int falseTime = (int)(System.DateTime.Now - dtStart).TotalMilliseconds;
+                int elapsedMilliseconds = (int)(System.DateTime.Now - connectStart).TotalMilliseconds;
                 //停止线程，确保这个方法在connectTimeout时内返回
-                if (falseTime < this.connectTimeout)
+                if (elapsedMilliseconds < this.connectTimeout)
                 {
-                    Thread.Sleep(this.connectTimeout - falseTime);
+                    Thread.Sleep(this.connectTimeout - elapsedMilliseconds);
                 }
                 throw new CommunicationClientConnectException(ex.Message, ex);
             }
@@ -477,7 +477,7 @@ namespace Ptl.Device.Communication
                 Log.DefaultTextFileLogger defaultLogger = Logger.Instance as Log.DefaultTextFileLogger;
 
                 // 日志 Tag
-                string reTag = this.Name + "->" + address.ToString();
+                string logSource = this.Name + "->" + address.ToString();
 
                 // Connection is called outside the try. Connect failures therefore reach the
                 // caller as CommunicationClientConnectException, without the recovery below.
@@ -493,7 +493,7 @@ namespace Ptl.Device.Communication
                     sendBeyond = true;
                     if (isTextFileLogger)
                     {
-                        defaultLogger.Write(reTag, string.Format(CultureInfo.CurrentCulture, Resources.SentDataFormat, address, BitConverter.ToString(requestData)));
+                        defaultLogger.Write(logSource, string.Format(CultureInfo.CurrentCulture, Resources.SentDataFormat, address, BitConverter.ToString(requestData)));
                     }
 
                     if (hasResponse)
@@ -521,10 +521,10 @@ namespace Ptl.Device.Communication
                         {
                             if (isTextFileLogger)
                             {
-                                defaultLogger.Write(reTag, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(receiveHead)));
+                                defaultLogger.Write(logSource, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(receiveHead)));
                             }
 
-                            Logger.Instance.Write(reTag, string.Format(CultureInfo.CurrentCulture, Resources.ModbusTransactionIdNotTheSameFormat, returnTransactionId, transactionId), LogLevel.Warning);
+                            Logger.Instance.Write(logSource, string.Format(CultureInfo.CurrentCulture, Resources.ModbusTransactionIdNotTheSameFormat, returnTransactionId, transactionId), LogLevel.Warning);
 
                             // The body of this reply is left unread. The catch drops the
                             // connection rather than reading past it.
@@ -535,9 +535,9 @@ namespace Ptl.Device.Communication
                         {
                             if (isTextFileLogger)
                             {
-                                defaultLogger.Write(reTag, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(receiveHead)));
+                                defaultLogger.Write(logSource, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(receiveHead)));
                             }
-                            Logger.Instance.Write(reTag, Resources.ModbusCommandBodyIsEmpty, LogLevel.Warning);
+                            Logger.Instance.Write(logSource, Resources.ModbusCommandBodyIsEmpty, LogLevel.Warning);
                         }
                         else
                         {
@@ -555,16 +555,16 @@ namespace Ptl.Device.Communication
                             }
 
                             // logger 写入数据
-                            List<byte> allreceiveDt = new List<byte>((prefixData == null ? 0 : prefixData.Length) + receiveHead.Length + response.Length + (suffixData == null ? 0 : suffixData.Length));
+                            List<byte> receivedData = new List<byte>((prefixData == null ? 0 : prefixData.Length) + receiveHead.Length + response.Length + (suffixData == null ? 0 : suffixData.Length));
                             if (prefixData != null)
-                                allreceiveDt.AddRange(prefixData);
-                            allreceiveDt.AddRange(receiveHead);
-                            allreceiveDt.AddRange(response);
+                                receivedData.AddRange(prefixData);
+                            receivedData.AddRange(receiveHead);
+                            receivedData.AddRange(response);
                             if (suffixData != null)
-                                allreceiveDt.AddRange(suffixData);
+                                receivedData.AddRange(suffixData);
                             if (isTextFileLogger)
                             {
-                                defaultLogger.Write(reTag, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(allreceiveDt.ToArray())));
+                                defaultLogger.Write(logSource, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(receivedData.ToArray())));
                             }
 
                             // response[0] is the unit id. It is compared with the mapped
@@ -573,7 +573,7 @@ namespace Ptl.Device.Communication
                             byte responseDeviceAddress = response[0];
                             if (responseDeviceAddress != sendAddress)
                             {
-                                Logger.Instance.Write(reTag, string.Format(CultureInfo.CurrentCulture, Resources.DeviceAddressNotTheSameFormat, responseDeviceAddress, address), LogLevel.Warning);
+                                Logger.Instance.Write(logSource, string.Format(CultureInfo.CurrentCulture, Resources.DeviceAddressNotTheSameFormat, responseDeviceAddress, address), LogLevel.Warning);
                             }
                             else
                             {

@@ -440,25 +440,25 @@ namespace Ptl.Device.Communication
 
           // This buffer is assembled for the debug log only. The returned result comes from
           // readBuffer alone, without the interceptor prefix or suffix.
-          var revevicedData = new List<byte>((interceptorPrefixData == null ? 0 : interceptorPrefixData.Length) + readLength + (interceptorSuffixData == null ? 0 : interceptorSuffixData.Length));
+          var receivedData = new List<byte>((interceptorPrefixData == null ? 0 : interceptorPrefixData.Length) + readLength + (interceptorSuffixData == null ? 0 : interceptorSuffixData.Length));
           if (interceptorPrefixData != null)
           {
-            revevicedData.AddRange(interceptorPrefixData);
+            receivedData.AddRange(interceptorPrefixData);
           }
 
           for (int i = 0; i < readLength; i++)
           {
-            revevicedData.Add(readBuffer[i]);
+            receivedData.Add(readBuffer[i]);
           }
 
           if (interceptorSuffixData != null)
           {
-            revevicedData.AddRange(interceptorSuffixData);
+            receivedData.AddRange(interceptorSuffixData);
           }
 
           if (isDefaultLogger)
           {
-            defaultLogger.WriteDebug(logSourceName, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(revevicedData.ToArray())));
+            defaultLogger.WriteDebug(logSourceName, string.Format(CultureInfo.CurrentCulture, Resources.ReceivedDataFormat, address, BitConverter.ToString(receivedData.ToArray())));
           }
 
           // 7. 校验返回数据
