@@ -1476,7 +1476,7 @@ namespace Ptl.Device
         {
             // Validation runs before the heartbeat is removed. Bad input therefore throws without
             // changing the queue.
-            Display900UBatchCommand display900UQueue900UItemsMessage = CheckAndCreateDisplay(items, lightMode, sound, background,
+            Display900UBatchCommand displayCommand = CheckAndCreateDisplay(items, lightMode, sound, background,
                 mustCollect, enableF1OkColorAfterPress, waitMillisecondsForDisplay);
 
             // Each enqueue of real work calls RemoveHeartbeat before it adds its command, and the
@@ -1486,7 +1486,7 @@ namespace Ptl.Device
 
             lock (this.GetSyncRoot())
             {
-                this.GetDeferredCommands().Add(display900UQueue900UItemsMessage);
+                this.GetDeferredCommands().Add(displayCommand);
             }
         }
 
@@ -1525,17 +1525,17 @@ namespace Ptl.Device
         internal void EnqueueSingleDisplay(Display900UItem item, LightMode lightMode, SoundMode sound,
             SurfaceBackground background, bool mustCollect, bool enableF1OkColorAfterPress)
         {
-            Display900UBatchCommand display900UQueue900UItemsMessage = CheckAndCreateDisplay(new Display900UItem[] { item },
+            Display900UBatchCommand displayCommand = CheckAndCreateDisplay(new Display900UItem[] { item },
                 lightMode, sound, background, mustCollect, enableF1OkColorAfterPress, 0);
             // The single-item batch is marked with MoveToStored(1) before it is queued. This is
             // unlike the public Display path, which queues the batch as built.
-            display900UQueue900UItemsMessage.MoveToStored(1);
+            displayCommand.MoveToStored(1);
 
             this.RemoveHeartbeat();
 
             lock (this.GetSyncRoot())
             {
-                this.GetDeferredCommands().Add(display900UQueue900UItemsMessage);
+                this.GetDeferredCommands().Add(displayCommand);
             }
         }
 
@@ -1544,12 +1544,12 @@ namespace Ptl.Device
         /// </summary>
         public void DisplayQRCode(string qrCode)
         {
-            SendTextCommand qrcode900UQueueQrCodeMessage = new SendTextCommand(qrCode);
+            SendTextCommand textCommand = new SendTextCommand(qrCode);
             this.RemoveHeartbeat();
 
             lock (this.GetSyncRoot())
             {
-                this.GetDeferredCommands().Add(qrcode900UQueueQrCodeMessage);
+                this.GetDeferredCommands().Add(textCommand);
             }
         }
         public override void Initialize()
@@ -1619,7 +1619,7 @@ namespace Ptl.Device
 
                         // Refresh always re-sends with mustCollect false and no display wait,
                         // whatever the original display asked for.
-                        Display900UBatchCommand display900UQueue900UItemsMessage = Ptl900U.CheckAndCreateDisplay(new Display900UItem[] { item },
+                        Display900UBatchCommand displayCommand = Ptl900U.CheckAndCreateDisplay(new Display900UItem[] { item },
                             this.CurrentAppearance.Light.Clone(), this.CurrentAppearance.Sound,
                             this.CurrentAppearance.Background.GetValueOrDefault(), false,
                             this.CurrentAppearance.EnableF1OkColorAfterPress, 0);
@@ -1634,7 +1634,7 @@ namespace Ptl.Device
                             if (msg != null && msg.HasPendingWork())
                             {
                                 this.GetDeferredCommands().RemoveAt(0);
-                                display900UQueue900UItemsMessage = msg.MergeBatch();
+                                displayCommand = msg.MergeBatch();
                             }
                         }
 
@@ -1642,7 +1642,7 @@ namespace Ptl.Device
                         // Both inserts go at index 0, and the clear is inserted last. The result
                         // is that the clear runs first and the redisplay runs right after it,
                         // ahead of anything already queued.
-                        this.GetDeferredCommands().Insert(0, display900UQueue900UItemsMessage);
+                        this.GetDeferredCommands().Insert(0, displayCommand);
 
                         Clear900UCommand clearMessage = new Clear900UCommand(new StatusProtocol());
                         this.GetDeferredCommands().Insert(0, clearMessage);

@@ -1155,19 +1155,19 @@ namespace Ptl.Device
 		public MTCGetRunStatusResult(byte[] data)
 		{
 			//data[3]: 四个微动开关的状态，每两位一个
-			string strtmep = Convert.ToString(data[3], 2);
+			string bits = Convert.ToString(data[3], 2);
 			// Convert.ToString(byte, 2) drops leading zeros, so the padding is what makes the
 			// fixed two-character slices below valid. For example, 0x06 gives "110", padded to
 			// "00000110", and that yields switch one "10" (Back), switch two "01" (Push), and
 			// switches three and four "00" (None).
-			strtmep = strtmep.PadLeft(8, '0');
+			bits = bits.PadLeft(8, '0');
 			// Switch one sits in the lowest two bits, so it is taken from the right end of the
 			// string and added first. States therefore always holds exactly four entries, ordered
 			// from switch one to switch four.
-			States.Add(GetBinText(strtmep.Substring(6, 2)));
-			States.Add(GetBinText(strtmep.Substring(4, 2)));
-			States.Add(GetBinText(strtmep.Substring(2, 2)));
-			States.Add(GetBinText(strtmep.Substring(0, 2)));
+			States.Add(GetBinText(bits.Substring(6, 2)));
+			States.Add(GetBinText(bits.Substring(4, 2)));
+			States.Add(GetBinText(bits.Substring(2, 2)));
+			States.Add(GetBinText(bits.Substring(0, 2)));
 		}
 
 		/// <summary>

@@ -442,16 +442,16 @@ namespace Ptl.Device {
                     // Adds at most one pending read operation, so polling never stacks several
                     // reads.
                     if (this.EnableCollect) {
-                        var hasCollectIScanedCmd = false;
+                        var hasReadOperation = false;
                         for (int i = this.GetDeferredCommands().Count - 1; i >= 0; i--) {
                             if (this.GetDeferredCommands()[i] is ReadTeraSensorOperation) {
-                                hasCollectIScanedCmd = true;
+                                hasReadOperation = true;
                                 break;
                             }
 
                         }
 
-                        if (!hasCollectIScanedCmd) {
+                        if (!hasReadOperation) {
                             var cmd = new ReadTeraSensorOperation();
                             this.RemoveHeartbeat();
                             this.GetDeferredCommands().Add(cmd);
