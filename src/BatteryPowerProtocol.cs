@@ -8,13 +8,13 @@ class BatteryPowerProtocol : IUnicastProtocol<BatteryPowerResult>
 {
     public BatteryPowerResult FromReceivedData(byte[] e)
     {
-        BatteryPowerResult bpr = null;
+        BatteryPowerResult result = null;
         // Any reply not exactly 6 bytes long yields null rather than an exception.
         if (e.Length == 6)
         {
-            bpr = new BatteryPowerResult(e);
+            result = new BatteryPowerResult(e);
         }
-        return bpr;
+        return result;
     }
     
     public byte[] ToSendData()

@@ -144,11 +144,11 @@ class Display900UProtocol : IUnicastProtocol
             src[index++] = item.SubLocation;
             // BitConverter gives little-endian bytes on Windows, so copying them in reverse sends
             // BigCount high byte first.
-            byte[] cotallyLb = BitConverter.GetBytes(item.BigCount);
-            src[index++] = cotallyLb[3];
-            src[index++] = cotallyLb[2];
-            src[index++] = cotallyLb[1];
-            src[index++] = cotallyLb[0];
+            byte[] countBytes = BitConverter.GetBytes(item.BigCount);
+            src[index++] = countBytes[3];
+            src[index++] = countBytes[2];
+            src[index++] = countBytes[1];
+            src[index++] = countBytes[0];
         }
         return src;
     }

@@ -22,17 +22,17 @@ class SurfaceTextProtocol : IUnicastProtocol
 
     public byte[] ToSendData()
     {
-        byte[] textLB = Ptl900U.SurfaceTextEncoding.GetBytes(_text);
+        byte[] textBytes = Ptl900U.SurfaceTextEncoding.GetBytes(_text);
         byte[] textSrc = new byte[0];
         // Truncation is by bytes, so a multi-byte character at the cut may be split.
-        if (textLB.Length > 200)
+        if (textBytes.Length > 200)
         {
             textSrc = new byte[200];
-            Array.Copy(textLB, 0, textSrc, 0, 200);
+            Array.Copy(textBytes, 0, textSrc, 0, 200);
         }
         else
         {
-            textSrc = textLB;
+            textSrc = textBytes;
         }
 
         // The length byte counts the text bytes plus one; 200 bytes give 201, which fits in a

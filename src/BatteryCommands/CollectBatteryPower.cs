@@ -37,7 +37,7 @@ namespace BatteryCommands
 
             // The cast runs outside the try block, so a device of the wrong type throws instead of
             // returning a failed result.
-            PtlBattery giveOutPowerBattery = (PtlBattery)ptlDevice;
+            PtlBattery battery = (PtlBattery)ptlDevice;
 
             CommunicationStatistics communicationStatistics = new CommunicationStatistics();
 
@@ -50,20 +50,20 @@ namespace BatteryCommands
                 stopwatch.Reset();
                 stopwatch.Start();
                 BatteryPowerProtocol collectPowerStatusProtocol = new BatteryPowerProtocol();
-                BatteryPowerResult batteryPowerResult = client.Execute<BatteryPowerResult>(giveOutPowerBattery.Address, collectPowerStatusProtocol);
+                BatteryPowerResult batteryPowerResult = client.Execute<BatteryPowerResult>(battery.Address, collectPowerStatusProtocol);
                 protocolExecuteEndTime = DateTime.Now;
                 stopwatch.Stop();
                 TimeSpan protocolExecuteElapsedTime = stopwatch.Elapsed;
                 communicationStatistics.Add(true, protocolExecuteElapsedTime);
-                giveOutPowerBattery.CommunicationStatistics.Add(true, protocolExecuteElapsedTime);
+                battery.CommunicationStatistics.Add(true, protocolExecuteElapsedTime);
 
                 // The protocol event is raised before the battery search event, so listeners see
                 // the exchange before the power result is handed on.
-                giveOutPowerBattery.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, collectPowerStatusProtocol, executeStartTime, protocolExecuteEndTime));
+                battery.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, collectPowerStatusProtocol, executeStartTime, protocolExecuteEndTime));
                 BatterySearchPowerArgs arguments = new BatterySearchPowerArgs(batteryPowerResult);
                 // OnBatterySearch reports an exception thrown by a search handler to
                 // EventSubscriber, so it does not reach the catch below.
-                giveOutPowerBattery.OnBatterySearch(arguments);
+                battery.OnBatterySearch(arguments);
                 result.SetSuccess(true);
                 ptlDevice.InError = false;
             }
@@ -78,8 +78,8 @@ namespace BatteryCommands
                 {
                     TimeSpan protocolExecuteElapsedTime = stopwatch.Elapsed;
                     communicationStatistics.Add(false, protocolExecuteElapsedTime);
-                    giveOutPowerBattery.CommunicationStatistics.Add(false, protocolExecuteElapsedTime);
-                    giveOutPowerBattery.RaiseError(new PtlDeviceErrorEventArgs(client, exc));
+                    battery.CommunicationStatistics.Add(false, protocolExecuteElapsedTime);
+                    battery.RaiseError(new PtlDeviceErrorEventArgs(client, exc));
                 }
                 result.Error = exc;
             }

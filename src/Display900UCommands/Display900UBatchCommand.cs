@@ -179,7 +179,7 @@ namespace Display900UCommands
 
             ExecutionResult result = new ExecutionResult();
             // The cast throws InvalidCastException for any device that is not a Ptl900U.
-            Ptl900U p9d = (Ptl900U)device;
+            Ptl900U ptl900U = (Ptl900U)device;
             String at = client.Name + StringLookup.GetString(554) + device.Address.ToString();
             CommunicationStatistics comStat = new CommunicationStatistics();
             DateTime preTime = DateTime.Now;
@@ -197,7 +197,7 @@ namespace Display900UCommands
                     sw.Start();
 
                     Display900UProtocols.Display900UProtocol displayProtocol = new Display900UProtocols.Display900UProtocol();
-                    displayProtocol.DeviceType = p9d.MinorType;
+                    displayProtocol.DeviceType = ptl900U.MinorType;
                     // Page is the number of items confirmed by the most recent key poll, since
                     // collectedItems is cleared and refilled on each poll that returns counts.
                     displayProtocol.Page = (Byte)this.collectedItems.Count;
@@ -215,14 +215,14 @@ namespace Display900UCommands
                         // Example: 5 pending and room for 3 sends Option 2.
                         displayProtocol.Option = (Byte)(this.pendingItems.Count - displayProtocol.Items.Count);
                     }
-                    client.Execute(p9d.Address, displayProtocol);
+                    client.Execute(ptl900U.Address, displayProtocol);
                     postTime = DateTime.Now;
                     sw.Stop();
 
                     TimeSpan elapsed = sw.Elapsed;
                     comStat.Add(true, elapsed);
-                    p9d.CommunicationStatistics.Add(true, elapsed);
-                    p9d.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, displayProtocol, preTime, postTime));
+                    ptl900U.CommunicationStatistics.Add(true, elapsed);
+                    ptl900U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, displayProtocol, preTime, postTime));
 
                     // Items leave the front of the pending lists in send order, so the three
                     // parallel lists stay index-aligned with each other.
@@ -244,22 +244,22 @@ namespace Display900UCommands
                     if (displayProtocol.Items.Count == this.storedItems.Count)
                     {
                         Communication.Command.Display900UItem top = this.storedItems[0];
-                        p9d.CurrentAppearance.BatchCode = top.BatchCode;
-                        p9d.CurrentAppearance.Name = top.Name;
-                        p9d.CurrentAppearance.Description = top.Description;
-                        p9d.CurrentAppearance.Direction = top.Direction;
-                        p9d.CurrentAppearance.Unit = top.Unit;
-                        p9d.CurrentAppearance.Background = this.background;
-                        p9d.CurrentAppearance.SubLocation = top.SubLocation;
-                        p9d.CurrentAppearance.LongSubLocation = top.LongSubLocation;
-                        p9d.CurrentAppearance.Count = top.Count;
-                        p9d.CurrentAppearance.BigCount = top.BigCount;
-                        p9d.CurrentAppearance.Light = this.light.Clone();
-                        p9d.CurrentAppearance.Sound = this.sound;
-                        p9d.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
-                        p9d.CurrentAppearance.LeftDown = top.LeftDown;
-                        p9d.CurrentAppearance.RightDown = top.RightDown;
-                        p9d.RaiseAppearanceChanged();
+                        ptl900U.CurrentAppearance.BatchCode = top.BatchCode;
+                        ptl900U.CurrentAppearance.Name = top.Name;
+                        ptl900U.CurrentAppearance.Description = top.Description;
+                        ptl900U.CurrentAppearance.Direction = top.Direction;
+                        ptl900U.CurrentAppearance.Unit = top.Unit;
+                        ptl900U.CurrentAppearance.Background = this.background;
+                        ptl900U.CurrentAppearance.SubLocation = top.SubLocation;
+                        ptl900U.CurrentAppearance.LongSubLocation = top.LongSubLocation;
+                        ptl900U.CurrentAppearance.Count = top.Count;
+                        ptl900U.CurrentAppearance.BigCount = top.BigCount;
+                        ptl900U.CurrentAppearance.Light = this.light.Clone();
+                        ptl900U.CurrentAppearance.Sound = this.sound;
+                        ptl900U.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
+                        ptl900U.CurrentAppearance.LeftDown = top.LeftDown;
+                        ptl900U.CurrentAppearance.RightDown = top.RightDown;
+                        ptl900U.RaiseAppearanceChanged();
                     }
 
                     // Write log.
@@ -297,14 +297,14 @@ namespace Display900UCommands
                     sw.Start();
 
                     KeyStatusProtocol keyStatusProtocol = new KeyStatusProtocol();
-                    KeyStatus keyStatus = client.Execute(p9d.Address, keyStatusProtocol);
+                    KeyStatus keyStatus = client.Execute(ptl900U.Address, keyStatusProtocol);
                     postTime = DateTime.Now;
                     sw.Stop();
 
                     TimeSpan elapsed = sw.Elapsed;
                     comStat.Add(true, elapsed);
-                    p9d.CommunicationStatistics.Add(true, elapsed);
-                    p9d.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, keyStatusProtocol, preTime, postTime));
+                    ptl900U.CommunicationStatistics.Add(true, elapsed);
+                    ptl900U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, keyStatusProtocol, preTime, postTime));
 
                     if (keyStatus != null && keyStatus.ScanValues.Count > 0)
                     {
@@ -346,7 +346,7 @@ namespace Display900UCommands
                             this.pendingLights.Clear();
                             this.pendingSounds.Clear();
                             this.storedItems.Clear();
-                            p9d.RaiseFnPressed();
+                            ptl900U.RaiseFnPressed();
                         }
 
                         // Brightness is scheduled once per command, when the last pending item has
@@ -378,7 +378,7 @@ namespace Display900UCommands
                                 e1.ResultByItem.Add(disp, num);
                             }
                             e1.FnLongPressed = keyStatus.FnLongPressed;
-                            p9d.RaisePressed(e1);
+                            ptl900U.RaisePressed(e1);
 
                             // Log
                             String items = String.Empty;
@@ -398,48 +398,48 @@ namespace Display900UCommands
                             // Text is blanked unless the after-press option both is enabled and
                             // carries the Text flag, in which case the last text stays on the
                             // display.
-                            if (!this.enableF1OkColorAfterPress || !p9d.F1OkColorAfterPress.HasFlag(Communication.Command.F1OkColorAfterPress.Text))
+                            if (!this.enableF1OkColorAfterPress || !ptl900U.F1OkColorAfterPress.HasFlag(Communication.Command.F1OkColorAfterPress.Text))
                             {
-                                p9d.CurrentAppearance.BatchCode = String.Empty;
-                                p9d.CurrentAppearance.Name = String.Empty;
-                                p9d.CurrentAppearance.Description = String.Empty;
-                                p9d.CurrentAppearance.Direction = Communication.Command.Direction.None;
-                                p9d.CurrentAppearance.Unit = String.Empty;
-                                p9d.CurrentAppearance.Background = null;
-                                p9d.CurrentAppearance.SubLocation = null;
-                                p9d.CurrentAppearance.LongSubLocation = String.Empty;
-                                p9d.CurrentAppearance.Count = null;
-                                p9d.CurrentAppearance.BigCount = null;
-                                p9d.CurrentAppearance.Sound = Communication.Command.SoundMode.Silent;
-                                p9d.CurrentAppearance.LeftDown = String.Empty;
-                                p9d.CurrentAppearance.RightDown = String.Empty;
+                                ptl900U.CurrentAppearance.BatchCode = String.Empty;
+                                ptl900U.CurrentAppearance.Name = String.Empty;
+                                ptl900U.CurrentAppearance.Description = String.Empty;
+                                ptl900U.CurrentAppearance.Direction = Communication.Command.Direction.None;
+                                ptl900U.CurrentAppearance.Unit = String.Empty;
+                                ptl900U.CurrentAppearance.Background = null;
+                                ptl900U.CurrentAppearance.SubLocation = null;
+                                ptl900U.CurrentAppearance.LongSubLocation = String.Empty;
+                                ptl900U.CurrentAppearance.Count = null;
+                                ptl900U.CurrentAppearance.BigCount = null;
+                                ptl900U.CurrentAppearance.Sound = Communication.Command.SoundMode.Silent;
+                                ptl900U.CurrentAppearance.LeftDown = String.Empty;
+                                ptl900U.CurrentAppearance.RightDown = String.Empty;
                             }
-                            p9d.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
+                            ptl900U.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
                             // When the after-press colour is enabled, the lamp takes the colour
                             // mapped from the device setting. Otherwise it returns to the default
                             // light.
-                            p9d.CurrentAppearance.Light = this.enableF1OkColorAfterPress ? ToLightMode(p9d.F1OkColorAfterPress) : Communication.Command.LightMode.Default;
+                            ptl900U.CurrentAppearance.Light = this.enableF1OkColorAfterPress ? ToLightMode(ptl900U.F1OkColorAfterPress) : Communication.Command.LightMode.Default;
                         }
                         else
                         {
                             Communication.Command.Display900UItem top = this.storedItems[0];
-                            p9d.CurrentAppearance.BatchCode = top.BatchCode;
-                            p9d.CurrentAppearance.Name = top.Name;
-                            p9d.CurrentAppearance.Description = top.Description;
-                            p9d.CurrentAppearance.Direction = top.Direction;
-                            p9d.CurrentAppearance.Unit = top.Unit;
-                            p9d.CurrentAppearance.Background = this.background;
-                            p9d.CurrentAppearance.SubLocation = top.SubLocation;
-                            p9d.CurrentAppearance.LongSubLocation = top.LongSubLocation;
-                            p9d.CurrentAppearance.Count = top.Count;
-                            p9d.CurrentAppearance.BigCount = top.BigCount;
-                            p9d.CurrentAppearance.Light = this.light.Clone();
-                            p9d.CurrentAppearance.Sound = this.sound;
-                            p9d.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
-                            p9d.CurrentAppearance.LeftDown = top.LeftDown;
-                            p9d.CurrentAppearance.RightDown = top.RightDown;
+                            ptl900U.CurrentAppearance.BatchCode = top.BatchCode;
+                            ptl900U.CurrentAppearance.Name = top.Name;
+                            ptl900U.CurrentAppearance.Description = top.Description;
+                            ptl900U.CurrentAppearance.Direction = top.Direction;
+                            ptl900U.CurrentAppearance.Unit = top.Unit;
+                            ptl900U.CurrentAppearance.Background = this.background;
+                            ptl900U.CurrentAppearance.SubLocation = top.SubLocation;
+                            ptl900U.CurrentAppearance.LongSubLocation = top.LongSubLocation;
+                            ptl900U.CurrentAppearance.Count = top.Count;
+                            ptl900U.CurrentAppearance.BigCount = top.BigCount;
+                            ptl900U.CurrentAppearance.Light = this.light.Clone();
+                            ptl900U.CurrentAppearance.Sound = this.sound;
+                            ptl900U.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
+                            ptl900U.CurrentAppearance.LeftDown = top.LeftDown;
+                            ptl900U.CurrentAppearance.RightDown = top.RightDown;
                         }
-                        p9d.RaiseAppearanceChanged();
+                        ptl900U.RaiseAppearanceChanged();
                     }
                     else if (keyStatus != null && keyStatus.Pressed)
                     {
@@ -464,26 +464,26 @@ namespace Display900UCommands
                             this.clearPending = true;
                         }
 
-                        if (!this.enableF1OkColorAfterPress || !p9d.F1OkColorAfterPress.HasFlag(Communication.Command.F1OkColorAfterPress.Text))
+                        if (!this.enableF1OkColorAfterPress || !ptl900U.F1OkColorAfterPress.HasFlag(Communication.Command.F1OkColorAfterPress.Text))
                         {
-                            p9d.CurrentAppearance.BatchCode = String.Empty;
-                            p9d.CurrentAppearance.Name = String.Empty;
-                            p9d.CurrentAppearance.Description = String.Empty;
-                            p9d.CurrentAppearance.Direction = Communication.Command.Direction.None;
-                            p9d.CurrentAppearance.Unit = String.Empty;
-                            p9d.CurrentAppearance.Background = null;
-                            p9d.CurrentAppearance.SubLocation = null;
-                            p9d.CurrentAppearance.LongSubLocation = String.Empty;
-                            p9d.CurrentAppearance.Count = null;
-                            p9d.CurrentAppearance.BigCount = null;
-                            p9d.CurrentAppearance.Sound = Communication.Command.SoundMode.Silent;
-                            p9d.CurrentAppearance.LeftDown = String.Empty;
-                            p9d.CurrentAppearance.RightDown = String.Empty;
+                            ptl900U.CurrentAppearance.BatchCode = String.Empty;
+                            ptl900U.CurrentAppearance.Name = String.Empty;
+                            ptl900U.CurrentAppearance.Description = String.Empty;
+                            ptl900U.CurrentAppearance.Direction = Communication.Command.Direction.None;
+                            ptl900U.CurrentAppearance.Unit = String.Empty;
+                            ptl900U.CurrentAppearance.Background = null;
+                            ptl900U.CurrentAppearance.SubLocation = null;
+                            ptl900U.CurrentAppearance.LongSubLocation = String.Empty;
+                            ptl900U.CurrentAppearance.Count = null;
+                            ptl900U.CurrentAppearance.BigCount = null;
+                            ptl900U.CurrentAppearance.Sound = Communication.Command.SoundMode.Silent;
+                            ptl900U.CurrentAppearance.LeftDown = String.Empty;
+                            ptl900U.CurrentAppearance.RightDown = String.Empty;
                         }
-                        p9d.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
-                        p9d.CurrentAppearance.Light = this.enableF1OkColorAfterPress ? ToLightMode(p9d.F1OkColorAfterPress) : Communication.Command.LightMode.Default;
-                        p9d.RaiseAppearanceChanged();
-                        p9d.RaiseCancelled();
+                        ptl900U.CurrentAppearance.EnableF1OkColorAfterPress = this.enableF1OkColorAfterPress;
+                        ptl900U.CurrentAppearance.Light = this.enableF1OkColorAfterPress ? ToLightMode(ptl900U.F1OkColorAfterPress) : Communication.Command.LightMode.Default;
+                        ptl900U.RaiseAppearanceChanged();
+                        ptl900U.RaiseCancelled();
                     }
                     else if (keyStatus == null)
                     {
@@ -505,14 +505,14 @@ namespace Display900UCommands
 
                     BrightnessProtocol brightnessProtocol = new BrightnessProtocol();
                     brightnessProtocol.Brightness = this.brightness;
-                    client.Execute(p9d.Address, brightnessProtocol);
+                    client.Execute(ptl900U.Address, brightnessProtocol);
                     postTime = DateTime.Now;
                     sw.Stop();
 
                     TimeSpan elapsed = sw.Elapsed;
                     comStat.Add(true, elapsed);
-                    p9d.CommunicationStatistics.Add(true, elapsed);
-                    p9d.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, brightnessProtocol, preTime, postTime));
+                    ptl900U.CommunicationStatistics.Add(true, elapsed);
+                    ptl900U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, brightnessProtocol, preTime, postTime));
                     this.brightnessPending = false;
                 }
 
@@ -523,14 +523,14 @@ namespace Display900UCommands
                     sw.Start();
 
                     StatusProtocol statusProtocol = new StatusProtocol();
-                    client.Execute(p9d.Address, statusProtocol);
+                    client.Execute(ptl900U.Address, statusProtocol);
                     postTime = DateTime.Now;
                     sw.Stop();
 
                     TimeSpan elapsed = sw.Elapsed;
                     comStat.Add(true, elapsed);
-                    p9d.CommunicationStatistics.Add(true, elapsed);
-                    p9d.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, statusProtocol, preTime, postTime));
+                    ptl900U.CommunicationStatistics.Add(true, elapsed);
+                    ptl900U.RaiseExecuteProtocol(new PtlDeviceExecuteProtocolEventArgs(client, statusProtocol, preTime, postTime));
                     this.clearPending = false;
 
                     String msg = Properties.Resources.Clear900USuccessfulResult;
@@ -562,8 +562,8 @@ namespace Display900UCommands
                 {
                     TimeSpan elapsed = sw.Elapsed;
                     comStat.Add(false, elapsed);
-                    p9d.CommunicationStatistics.Add(false, elapsed);
-                    p9d.RaiseError(new PtlDeviceErrorEventArgs(client, ex));
+                    ptl900U.CommunicationStatistics.Add(false, elapsed);
+                    ptl900U.RaiseError(new PtlDeviceErrorEventArgs(client, ex));
                 }
 
                 result.Error = ex;

@@ -60,8 +60,8 @@ namespace HeartbeatCommands
 				if (!string.IsNullOrEmpty(text))
 				{
 					List<int> currentValues = new List<int>();
-					int minameCount = (int)ptlTeraSensor.MinorType;
-					currentValues = ParseStatusValues(text, minameCount, ptlTeraSensor.Offset);
+					int valueCount = (int)ptlTeraSensor.MinorType;
+					currentValues = ParseStatusValues(text, valueCount, ptlTeraSensor.Offset);
 					for (int j = 0; j < currentValues.Count; j++)
 					{
 						ptlTeraSensor.statusValues[j] = currentValues[j];

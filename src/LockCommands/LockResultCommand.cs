@@ -45,12 +45,12 @@ namespace LockCommands
             {
                 // This runs only on success, when base.Execute has already rejected a null device
                 // and client.
-                string mittente = client.Name + " - " + device.Address.ToString();
+                string logSource = client.Name + " - " + device.Address.ToString();
                 // A lock status of 0 is logged as an unlock, and any other value as a lock.
                 string msg = ((UnicastLockProtocol)this.Protocol).GetLockStatus() == 0
                     ? Ptl.Device.Properties.Resources.UnlockSuccessfulResult
                     : Ptl.Device.Properties.Resources.LockSuccessfulResult;
-                Ptl.Device.Log.Logger.Instance.Write(mittente, msg, Ptl.Device.Log.LogLevel.Information);
+                Ptl.Device.Log.Logger.Instance.Write(logSource, msg, Ptl.Device.Log.LogLevel.Information);
             }
 
             return result;
