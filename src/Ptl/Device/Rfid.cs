@@ -75,7 +75,7 @@ namespace Ptl.Device
         /// Start channels outside 1 to 32 become 1, so a zero or oversized value still yields a
         /// valid read.
         /// </summary>
-        private byte CorreactT2StartChannel(byte channel)
+        private byte CorrectT2StartChannel(byte channel)
         {
             byte startChannel = 1;
             if (channel > 0 && channel < 33)
@@ -84,7 +84,7 @@ namespace Ptl.Device
             }
             return startChannel;
         }
-        private byte CorreactV1StartChannel(byte channel)
+        private byte CorrectV1StartChannel(byte channel)
         {
             byte startChannel = 1;
             if (channel > 0 && channel < 13)
@@ -97,7 +97,7 @@ namespace Ptl.Device
         /// If start plus count is 34 or more, the count collapses to 1. For example, start 30 with
         /// count 5 gives a count of 1.
         /// </summary>
-        private byte CorreactT2ChannelNumbers(byte channel, byte numbers)
+        private byte CorrectT2ChannelNumbers(byte channel, byte numbers)
         {
             byte channelNumbers = 1;
             if (channel + numbers > 0 && channel + numbers < 34)
@@ -110,7 +110,7 @@ namespace Ptl.Device
         /// The limit is 13 channels, so start plus count must be below 14. For example, start 10
         /// with count 3 is kept, while start 10 with count 4 becomes 1.
         /// </summary>
-        private byte CorreactV1ChannelNumbers(byte startChannel, byte channelNumbers)
+        private byte CorrectV1ChannelNumbers(byte startChannel, byte channelNumbers)
         {
             byte channel = 1;
             if (startChannel + channelNumbers > 0 && startChannel + channelNumbers < 14)
@@ -130,13 +130,13 @@ namespace Ptl.Device
             // Other minor types skip correction, so their arguments pass through unchecked.
             if (MinorType == PtlRfidType.V1)
             {
-                startChannel = CorreactV1StartChannel(startChannel);
-                channelNumbers = CorreactV1ChannelNumbers(startChannel, channelNumbers);
+                startChannel = CorrectV1StartChannel(startChannel);
+                channelNumbers = CorrectV1ChannelNumbers(startChannel, channelNumbers);
             }
             else if (MinorType == PtlRfidType.T2)
             {
-                startChannel = CorreactT2StartChannel(startChannel);
-                channelNumbers = CorreactT2ChannelNumbers(startChannel, channelNumbers);
+                startChannel = CorrectT2StartChannel(startChannel);
+                channelNumbers = CorrectT2ChannelNumbers(startChannel, channelNumbers);
             }
 
             RfidReadCommand command = null;
@@ -186,13 +186,13 @@ namespace Ptl.Device
         {
             if (MinorType == PtlRfidType.T2)
             {
-                startChannel = CorreactT2StartChannel(startChannel);
-                channelNumbers = CorreactT2ChannelNumbers(startChannel, channelNumbers);
+                startChannel = CorrectT2StartChannel(startChannel);
+                channelNumbers = CorrectT2ChannelNumbers(startChannel, channelNumbers);
             }
             else if (MinorType == PtlRfidType.V1)
             {
-                startChannel = CorreactV1StartChannel(startChannel);
-                channelNumbers = CorreactV1ChannelNumbers(startChannel, channelNumbers);
+                startChannel = CorrectV1StartChannel(startChannel);
+                channelNumbers = CorrectV1ChannelNumbers(startChannel, channelNumbers);
             }
 
             var command = new RfidSettingsCommand();
