@@ -49,19 +49,19 @@ namespace FiveBlockReads
 
 			    // Strings keeps device order, first block first, always five entries when the
 			    // length check passes.
-			    string idString1 = this.ConverToHex(idBytes1);
+			    string idString1 = this.ConvertToHex(idBytes1);
 			    result.Strings.Add(idString1);
 
-                string idString2 = this.ConverToHex(idBytes2);
+                string idString2 = this.ConvertToHex(idBytes2);
                 result.Strings.Add(idString2);
 
-                string idString3 = this.ConverToHex(idBytes3);
+                string idString3 = this.ConvertToHex(idBytes3);
                 result.Strings.Add(idString3);
 
-                string idString4 = this.ConverToHex(idBytes4);
+                string idString4 = this.ConvertToHex(idBytes4);
                 result.Strings.Add(idString4);
 
-                string idString5 = this.ConverToHex(idBytes5);
+                string idString5 = this.ConvertToHex(idBytes5);
                 result.Strings.Add(idString5);
 			}
 			return result;
@@ -71,7 +71,7 @@ namespace FiveBlockReads
 		/// Each byte is formatted one at a time with the looked-up format and joined with no
 		/// separator.
 		/// </summary>
-		private string ConverToHex(byte[] data)
+		private string ConvertToHex(byte[] data)
 		{
 			string result = string.Empty;
 			foreach(var value in data)

@@ -75,7 +75,7 @@ namespace RfidReaders
 					// per block.
 					if (TagType == PtlRfidType.T1)   //HEX
 					{
-						idString = ConverToHex(each);
+						idString = ConvertToHex(each);
 					}
 					else if(TagType == PtlRfidType.T2)
 					{
@@ -102,7 +102,7 @@ namespace RfidReaders
 			return new byte[] { 0x03, StartPosition, Count, 0x00, 0x0B };
 		}
 
-		private string ConverToHex(byte[] data)
+		private string ConvertToHex(byte[] data)
 		{
 			string result = string.Empty;
 			foreach(byte value in data)
