@@ -7,10 +7,10 @@ using System;
 /// </summary>
 class MtcStatusProtocol : IUnicastProtocol<MTCGetRunStatusResult>
 {
-    private MTCStatus _4Status;
-    private MTCStatus _3Status;
-    private MTCStatus _2Status;
-    private MTCStatus _1Status;
+    private MTCStatus _firstStatus;
+    private MTCStatus _secondStatus;
+    private MTCStatus _thirdStatus;
+    private MTCStatus _fourthStatus;
 
     public MTCGetRunStatusResult FromReceivedData(byte[] e)
     {
@@ -24,42 +24,42 @@ class MtcStatusProtocol : IUnicastProtocol<MTCGetRunStatusResult>
     
     public MTCStatus GetFirstStatus()
     {
-        return _4Status;
+        return _firstStatus;
     }
     
     public void SetFirstStatus(MTCStatus e)
     {
-        _4Status = e;
+        _firstStatus = e;
     }
     
     public MTCStatus GetSecondStatus()
     {
-        return _3Status;
+        return _secondStatus;
     }
     
     public void SetSecondStatus(MTCStatus e)
     {
-        _3Status = e;
+        _secondStatus = e;
     }
     
     public MTCStatus GetThirdStatus()
     {
-        return _2Status;
+        return _thirdStatus;
     }
     
     public void SetThirdStatus(MTCStatus e)
     {
-        _2Status = e;
+        _thirdStatus = e;
     }
     
     public MTCStatus GetFourthStatus()
     {
-        return _1Status;
+        return _fourthStatus;
     }
     
     public void SetFourthStatus(MTCStatus e)
     {
-        _1Status = e;
+        _fourthStatus = e;
     }
     
     public byte[] ToSendData()

@@ -12,7 +12,7 @@ namespace InFrameDelayProtocols
     {
         #region Ptl.Device.Communication.Protocol.XGateProtocols.IXGateProtocol 成员
 
-        private InFrameDelay m_Param;
+        private InFrameDelay m_Delay;
 
         public InFrameDelay Delay
         {
@@ -22,11 +22,11 @@ namespace InFrameDelayProtocols
                 {
                     throw new ArgumentNullException("value不能为null。");
                 }
-                m_Param = value;
+                m_Delay = value;
             }
             get
             {
-                return m_Param;
+                return m_Delay;
             }
         }
 

@@ -11,7 +11,7 @@ namespace OutputPortProtocols
     {
         #region Ptl.Device.Communication.Protocol.XGateProtocols.IXGateProtocol 成员
 
-        private OutputPortStatus m_Param = new OutputPortStatus();
+        private OutputPortStatus m_Status = new OutputPortStatus();
 
         public OutputPortStatus Status
         {
@@ -24,11 +24,11 @@ namespace OutputPortProtocols
                     value = new OutputPortStatus();  
                 }
 
-                m_Param = value;
+                m_Status = value;
             }
             get
             {
-                return m_Param;
+                return m_Status;
             }
         }
 

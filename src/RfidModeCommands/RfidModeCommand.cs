@@ -15,9 +15,9 @@ namespace RfidModeCommands
     internal class RfidModeCommand : PtlCommand
     {
         /// <summary>
-        /// La chiave per il sistema di utilizzo PTL.
+        /// La modalità da impostare nel dispositivo PTL.
         /// </summary>
-        private byte _key = 0x05;
+        private byte _mode = 0x05;
 
         /// <summary>
         /// Ottiene la modalità da impostare nel dispositivo (valori ammessi da 0 a 5).
@@ -26,7 +26,7 @@ namespace RfidModeCommands
         {
             get
             {
-                return this._key;
+                return this._mode;
             }
             private set
             {
@@ -35,7 +35,7 @@ namespace RfidModeCommands
                 // RfidModeCommand(9) sends mode 5.
                 if (value >= 0x00 && value <= 0x05)
                 {
-                    this._key = value;
+                    this._mode = value;
                     return;
                 }
             }
