@@ -4,7 +4,7 @@ using Ptl.Device;
 using Ptl.Device.Communication;
 using Ptl.Device.Log;
 using Ptl.Device.Properties;
-using Sources;
+using FixedSequenceCommands;
 using UnicastCommands;
 
 namespace ClearTeraCommands

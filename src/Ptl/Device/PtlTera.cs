@@ -7,7 +7,7 @@ using Commands;
 using Execution;
 using LogLightModes;
 using ClearTeraCommands;
-using Sources;
+using FixedSequenceCommands;
 
 namespace Ptl.Device
 {

@@ -8,10 +8,10 @@ namespace Ptl.Device {
     using Commands;
     using EventDispatch;
     using Execution;
-    using HeartbeatCommands;
+    using TeraSensorOperations;
     using LightModeBuilding;
     using LogLightModesAlt;
-    using Sources;
+    using FixedSequenceCommands;
 
     /// <summary>
     /// Defines a PTL tera sensor device.

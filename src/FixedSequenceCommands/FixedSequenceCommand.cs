@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 
 using Ptl.Device.Communication.Command;
 using Ptl.Device.Communication.Protocol.Unicast;
-namespace Sources
+namespace FixedSequenceCommands
 {
     [Serializable]
 	internal class FixedSequenceCommand : IUnicastProtocol

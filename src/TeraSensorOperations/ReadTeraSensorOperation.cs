@@ -7,7 +7,7 @@ using Ptl.Device;
 using Ptl.Device.Communication;
 using Ptl.Device.Communication.Protocol.Unicast;
 
-namespace HeartbeatCommands
+namespace TeraSensorOperations
 {
 	/// <summary>
 	/// Polls a sensor bit string and raises a status event for each position that changed since the
