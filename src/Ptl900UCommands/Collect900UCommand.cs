@@ -70,10 +70,10 @@ namespace Ptl900UCommands
                     stopwatch.Reset();
                     stopwatch.Start();
                     ButtonStateProtocol state900UWithoutDisplayProtocol = new ButtonStateProtocol();
-                    FlagSetProtocol simpleResult = client.Execute<FlagSetProtocol>(ptl900U.Address, state900UWithoutDisplayProtocol);
-                    // Flag one marks that a press was read. When it is false, nothing is cleared
+                    ButtonState buttonState = client.Execute<ButtonState>(ptl900U.Address, state900UWithoutDisplayProtocol);
+                    // Pressed marks that a press was read. When it is false, nothing is cleared
                     // and the result stays unsuccessful.
-                    this.collectResult = simpleResult.GetFlagOne();
+                    this.collectResult = buttonState.GetPressed();
                     protocolExecuteEndTime = DateTime.Now;
                     stopwatch.Stop();
                     TimeSpan protocolExecuteElapsedTime = stopwatch.Elapsed;
@@ -85,13 +85,13 @@ namespace Ptl900UCommands
                     if (this.collectResult == true)
                     {
                         this.clearResult = true;
-                        // Flag two takes priority over flag three, so at most one press event is
+                        // An OK press takes priority over an Fn press, so at most one press event is
                         // raised per collect.
-                        if (simpleResult.GetFlagTwo())
+                        if (buttonState.GetOkPressed())
                         {
                             ptl900U.RaisePressedWithoutDisplay();
                         }
-                        else if (simpleResult.GetFlagThree()) 
+                        else if (buttonState.GetFnPressed()) 
                         {
                             ptl900U.RaiseFnPressedWithoutDisplay();
                         }
